@@ -7,7 +7,6 @@ using Torritix.SupportAssist.Client.WebServiceLayer;
 using Torritix.SupportAssist.Client.WebServiceLayer.External;
 using Torritix.SupportAssist.Client.WebServiceLayer.Interface;
 using Torritix.SupportAssist.Client.WebServiceLayer.Utility;
-using Esupport.Helper;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -202,7 +201,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             byte[]? buffer = default;
             Logger.Info($"invalid response {responseCode} having message {message}. {responseType}");
-            var deviceResponse = ServiceErrorResponse.GetESupportResponse(responseType, responseCode, message, exception: false);
+            var deviceResponse = ServiceErrorResponse.GetESupportResponse(responseType, responseCode, message, success: false);
             buffer = CreateResponseStream(context, deviceResponse);
             SendResponse(context, buffer);
         }
@@ -234,7 +233,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             }
             catch (Exception ex)
             {
-                response = ServiceErrorResponse.GetESupportResponse(EResponseType.MRF, EResponseCode.Failure, ex.Message, exception: false);
+                response = ServiceErrorResponse.GetESupportResponse(EResponseType.MRF, EResponseCode.Failure, ex.Message, success: false);
                 buffer = CreateResponseStream(context, response);
                 Logger.Error($"An exception occurred while executing HandlePost for Servicename : {serviceName} , Methodname : {methodName}  with status code : {context.Response.StatusCode} is {ex.Message}");
             }

@@ -260,7 +260,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 // information is complete.
                 if (progressArgs.ProgressResponse.Progress == 100)
                 {
-                    var systemInformation = progressArgs.ProgressResponse.ResponseData as SystemInformation;
+                    var systemInformation = progressArgs.ProgressResponse.ResponseData as DomainModel.SystemInformation;
                     var iDiagsHelper = UnityResolver.ServiceProvider.GetService(typeof(IDiagsHelper)) as IDiagsHelper;
                     HardwareDiagsUtility.CachedEnumerationData = new DomainModel.HardwareDiags.EnumerationData
                     {

@@ -54,7 +54,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             try
             {
                 Logger.Info("Processing E-Support request from Config Processor");
-                if (requestObj.CommandKey == ESupportKeys.GetClientInfo)
+                if (requestObj.CommandKey == ESupportKeys.ClientSystemInfo)
                 {
                     responseObj = GetClientSystemInfo(requestObj);
                 }

@@ -10,6 +10,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
 {

@@ -35,6 +35,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         /// </summary>
         public const string SysInfoXMLString = "<sysInfoXml><![CDATA[{0}]]></sysInfoXml>";
         public const string DiagsScanInfoXMLString = "<diagXml><![CDATA[{0}]]></diagXml>";
+        /// <summary>
+        /// Progress value of a finished diagnostics run.
+        /// </summary>
+        public const int HundredPercentCompletion = 100;
 
         /// <summary>
         /// Starts false; stays false until some code sets it.

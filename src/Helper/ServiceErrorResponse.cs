@@ -120,7 +120,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         /// <param name="message">fail message in exception</param>
         /// <param name="success">success or fail flag</param>
         /// <returns></returns>
-        public static ESupportServiceResponse GetESupportResponse(EResponseType type, EResponseCode code, string message, bool success)
+        public static ESupportServiceResponse GetESupportResponse(EResponseType type, EResponseCode code, string message, bool success = false)
         {
             // Starts from a populated response, and on success returns it with only the success
             // flag changed.
