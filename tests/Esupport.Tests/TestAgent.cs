@@ -3,6 +3,8 @@ using Torritix.SupportAssist.Client.Plugin.Esupport.Handler;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Helper;
 using Torritix.SupportAssist.Client.StandIn;
 using Microsoft.Extensions.DependencyInjection;
+using Torritix.SupportAssist.Client.WebServiceLayer;
+using Torritix.SupportAssist.Client.WebServiceLayer.Interface;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +36,19 @@ namespace Esupport.Tests
         public static MachineData Data => Agent.Data;
 
         public static EsupportProcessor Processor { get; private set; }
+
+        /// <summary>
+        /// Starts the plug-in's HTTP service as the agent does (once) and returns its base URL,
+        /// for example http://localhost:8884/.
+        /// </summary>
+        public static string StartListener()
+        {
+            _ = Agent;
+            Processor.StartEsupportServiceAsync().GetAwaiter().GetResult();
+            var listener = (HttpListenerServiceFacade)UnityResolver.ServiceProvider.GetService<IHttpListener>();
+            SpinWait.SpinUntil(() => listener.IsListening, TimeSpan.FromSeconds(10));
+            return $"http://localhost:{listener.Port}/";
+        }
 
         /// <summary>The method handler ClientServiceHandler calls once a request passed its checks.</summary>
         public static IServiceMethodHandler Methods
