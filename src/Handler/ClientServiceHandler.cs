@@ -111,8 +111,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             string errorMsg = default!;
             try
             {
-                result = BasePreRequisiteCheck(context, out eResponseType, out eResponseCode, out errorMsg);
-                if (!result)
+                if (!BasePreRequisiteCheck(context, out eResponseType, out eResponseCode, out errorMsg))
                 {
                     HandleInvalidResponse(context, eResponseType, eResponseCode, errorMsg);
                     return result;

@@ -27,7 +27,7 @@ namespace Esupport.Tests
             data.DriverOperationSeconds = 0.5;
             data.Hardware.StepMilliseconds = 50;
             var built = new Agent(data);
-            Processor = new EsupportProcessor(built);
+            processor = new EsupportProcessor(built);
             return built;
         });
 
@@ -35,7 +35,16 @@ namespace Esupport.Tests
 
         public static MachineData Data => Agent.Data;
 
-        public static EsupportProcessor Processor { get; private set; }
+        private static EsupportProcessor processor;
+
+        public static EsupportProcessor Processor
+        {
+            get
+            {
+                _ = Agent;
+                return processor;
+            }
+        }
 
         /// <summary>
         /// Starts the plug-in's HTTP service as the agent does (once) and returns its base URL,
