@@ -1,6 +1,7 @@
 // Example host: does the agent's part and no more. It builds the stand-in agent from a machine
 // data file, loads the plug-in, starts it and its HTTP service, prints the port, raises each
-// event name typed on standard input, and stops the service when the input ends.
+// event typed on standard input (its name, then optionally a space and the event's data), and
+// stops the service when the input ends.
 using Microsoft.Extensions.DependencyInjection;
 using Torritix.SupportAssist.Client.Plugin.Esupport;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Helper;
@@ -32,10 +33,11 @@ Console.WriteLine("Type an event name to raise it (e.g. EsupportSessionChanged);
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    if (!string.IsNullOrWhiteSpace(line))
+    string[] parts = line.Trim().Split(' ', 2);
+    if (parts[0].Length > 0)
     {
-        bool handled = agent.RaiseEvent(line.Trim());
-        Console.WriteLine(handled ? $"Raised {line.Trim()}" : $"No handler is registered for {line.Trim()}");
+        bool handled = agent.RaiseEvent(parts[0], parts.ElementAtOrDefault(1));
+        Console.WriteLine(handled ? $"Raised {parts[0]}" : $"No handler is registered for {parts[0]}");
     }
 }
 
