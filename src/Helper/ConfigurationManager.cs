@@ -807,10 +807,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                 var localDrive = Environment.ExpandEnvironmentVariables("%SystemDrive%");
                 foreach (DriveInfo dinfo in allDrives)
                 {
-                    // Takes the character just before the colon in the drive name. For "C:\",
-                    // IndexOf(':') is 1, so Substring(0, 1) gives "C". The comparison is ordinal
-                    // and case-sensitive.
-                    if (dinfo.Name.Substring(dinfo.Name.IndexOf(':') - 1, 1) == localDrive.Substring(0, 1))
+                    // Compares the drive letter, the first character of the drive name ("C" for
+                    // "C:\"). The comparison is ordinal and case-sensitive.
+                    if (dinfo.Name.StartsWith(localDrive.Substring(0, 1), StringComparison.Ordinal))
                     {
                         // 1073741824 is 2^30, the number of bytes in a GB. For example,
                         // 256060514304 bytes / 1073741824 = 238.47, which becomes "238.47GB".
