@@ -87,8 +87,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
             productDeviceLocal.Updates = productDevices;
         }
         /// <summary>
-        /// Always returns exactly one entry, built from the McAfee subscription record; the record
-        /// must not be null, because its fields are read without a check.
+        /// Returns one entry, built from the McAfee subscription record, when any antivirus product
+        /// is installed, and an empty list otherwise; the record must not be null then, because its
+        /// fields are read without a check.
         /// </summary>
         public static List<AVDetails> GetTorritixPrivacyProtectDetails()
         {
@@ -107,20 +108,20 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                 {
                     IsMcAfee = true;
                 }
+                // ProductStatus is 1 when not expired. Trial is 1 when the product is NOT a trial, so
+                // the flag reads the opposite way to IsTrialVersion.
+                avDetails.Add(new AVDetails
+                {
+                    Affid = mcAfeeSubscription.Affid,
+                    IsMcAfee = IsMcAfee,
+                    ProductStatus = (mcAfeeSubscription.IsExpired == false) ? 1 : 0,
+                    ProductName = mcAfeeSubscription.ProductSuitName,
+                    VirusUptodate = !mcAfeeSubscription.IsExpired,
+                    Trial = (mcAfeeSubscription.IsTrialVersion == false) ? 1 : 0,
+                    ProductGUID = mcAfeeSubscription.PackageId,
+                    DaysLeft = (Convert.ToInt32(mcAfeeSubscription.ProductExpiryDays) >= 0 ? Convert.ToInt32(mcAfeeSubscription.ProductExpiryDays) : Convert.ToInt32(mcAfeeSubscription.ExpiredSince)),
+                });
             }
-            // ProductStatus is 1 when not expired. Trial is 1 when the product is NOT a trial, so
-            // the flag reads the opposite way to IsTrialVersion.
-            avDetails.Add(new AVDetails
-            {
-                Affid = mcAfeeSubscription.Affid,
-                IsMcAfee = IsMcAfee,
-                ProductStatus = (mcAfeeSubscription.IsExpired == false) ? 1 : 0,
-                ProductName = mcAfeeSubscription.ProductSuitName,
-                VirusUptodate = !mcAfeeSubscription.IsExpired,
-                Trial = (mcAfeeSubscription.IsTrialVersion == false) ? 1 : 0,
-                ProductGUID = mcAfeeSubscription.PackageId,
-                DaysLeft = (Convert.ToInt32(mcAfeeSubscription.ProductExpiryDays) >= 0 ? Convert.ToInt32(mcAfeeSubscription.ProductExpiryDays) : Convert.ToInt32(mcAfeeSubscription.ExpiredSince)),
-            });
             return avDetails;
         }
         /// <summary>
