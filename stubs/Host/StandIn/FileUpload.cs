@@ -54,7 +54,7 @@ namespace Torritix.SupportAssist.Client.StandIn
 
         private string NewUploadFolder(string kind)
         {
-            string folder = Path.Combine(data.UploadFolder ?? Path.Combine(ProgramDataDir, "uploads"), $"{kind}_{DateTime.Now:yyyyMMddHHmmssfff}_{Guid.NewGuid():N}"[..Math.Min(kind.Length + 27, kind.Length + 27)]);
+            string folder = Path.Combine(data.UploadFolder ?? Path.Combine(ProgramDataDir, "uploads"), $"{kind}_{DateTime.Now:yyyyMMddHHmmssfff}_{Guid.NewGuid():N}"[..(kind.Length + 27)]);
             Directory.CreateDirectory(folder);
             return folder;
         }

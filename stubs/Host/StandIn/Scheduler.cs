@@ -1,6 +1,6 @@
 // Stand-in for the agent's scheduler plug-in (not here): keeps its entries in memory; an entry
-// with a client start-up trigger raises its event once, when the event first gets a handler.
-// See README.
+// with a client start-up trigger raises its event once, when the event first gets a handler,
+// before the registration returns. See README.
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Logger;
@@ -51,7 +51,7 @@ namespace Torritix.SupportAssist.Client.StandIn
             return Task.FromResult(removed);
         }
 
-        /// <summary>Raises a client start-up entry's event once, on its first handler.</summary>
+        /// <summary>Raises a client start-up entry's event once, on its first handler, on the registering thread.</summary>
         internal void OnEventRegistered(string eventName)
         {
             lock (Entries)
@@ -63,7 +63,7 @@ namespace Torritix.SupportAssist.Client.StandIn
                     return;
                 }
             }
-            Task.Run(() => agent.RaiseEvent(eventName));
+            agent.RaiseEvent(eventName);
         }
     }
 }
