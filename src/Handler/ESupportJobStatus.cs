@@ -557,14 +557,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             if (eSupportJobType == ESupportJobType.DeviceList)
             {
-                // Clearing sets the status objects to null rather than empty. They are rebuilt in
-                // UpdateObject when the next first job of the type is added.
-                deviceListStatusResponse = null;
+                // Clearing resets the status objects to empty ones: status updates and reads reach
+                // them before UpdateObject rebuilds them for the next first job of the type.
+                deviceListStatusResponse = new DeviceListStatusResponse();
                 GetDeviceListRequestModel = null;
             }
             if (eSupportJobType == ESupportJobType.RunDiags)
             {
-                diagsStatusResponse = null;
+                diagsStatusResponse = new DiagsStatusResponse();
                 GetDiagnosticRequestModel = null;
             }
         }

@@ -814,7 +814,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                             {
                                 LaunchContext = ELaunchContext.Local,
                                 RequestId = currentJob.ToString(),
-                                ScanSource = EScanSource.API,
+                                ScanSource = EScanSource.Esupport,
                             });
                         });
 
@@ -1135,7 +1135,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             DataStore?.SaveCurrentAppStateAsync(new StateInfo
             {
                 Context = ELaunchContext.Local,
-                CurrentOwner = EScanSource.API,
+                CurrentOwner = EScanSource.Esupport,
                 IsServiceBusy = true,
                 IsUIBusy = true,
                 OperationType = operationType
@@ -1169,7 +1169,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             {
                 LaunchContext = ELaunchContext.Local,
                 RequestId = ESupportJobType.RunDiags.ToString(),
-                ScanSource = EScanSource.API,
+                ScanSource = EScanSource.Esupport,
             };
             runTestRequest.SelectedDevices = selectedDeviceInfos;
             SetDiagnosticScanInformation(diagnosticFlowType, selectedDeviceInfos);
@@ -1194,7 +1194,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
         {
             AppConstants.DiagnosticScanInformation = new DiagnosticScanInformation
             {
-                ScanSource = EScanSource.API,
+                ScanSource = EScanSource.Esupport,
                 DiagnosticFlowType = diagnosticsFlowType
             };
             AppConstants.RequestedDevicesInfo = selectedDeviceInfos;
@@ -1428,7 +1428,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                 RequestDetails = new RequestDetails
                 {
                     RequestId = ESupportJobType.DeviceList.ToString(),
-                    ScanSource = EScanSource.API,
+                    ScanSource = EScanSource.Esupport,
                     LaunchContext = ELaunchContext.Local
                 },
                 EnumerationType = enumerationType,

@@ -36,7 +36,7 @@ namespace Torritix.SupportAssist.Client.DiagsHelper
                 .Select(g => new DeviceTestDetails
                 {
                     DeviceId = g.Key,
-                    DeviceName = g.First().Name,
+                    DeviceName = DeviceTree.Find(HardwareDiagsUtility.CachedEnumerationData?.systemInformation, g.Key)?.Name ?? g.Key,
                     Result = g.All(t => string.Equals(t.Result, "pass", StringComparison.OrdinalIgnoreCase)) ? "pass" : "fail"
                 })
                 .ToList();
@@ -79,7 +79,7 @@ namespace Torritix.SupportAssist.Client.DiagsHelper
 
         public List<EnumerationDiagCategory> GetFinalEnumerationResult(DomainModel.SystemInformation systemInformation)
         {
-            List<Device> devices = Flatten(systemInformation?.DeviceListMessage?.Devices).ToList();
+            List<Device> devices = DeviceTree.Flatten(systemInformation?.DeviceListMessage?.Devices).ToList();
             return (systemInformation?.DiagsListMessage?.DiagCategories ?? new List<DiagCategory>())
                 .Select(c => new EnumerationDiagCategory
                 {
@@ -106,9 +106,17 @@ namespace Torritix.SupportAssist.Client.DiagsHelper
                 .Where(c => c.Devices.Count > 0)
                 .ToList();
         }
+    }
 
-        private static IEnumerable<Device> Flatten(List<Device> devices) =>
+    /// <summary>The enumerated devices and their nested devices.</summary>
+    internal static class DeviceTree
+    {
+        public static IEnumerable<Device> Flatten(List<Device> devices) =>
             (devices ?? new List<Device>()).SelectMany(d => new[] { d }.Concat(Flatten(d.Devices)));
+
+        /// <summary>The enumerated device of that id, or null (no enumeration kept, or not found).</summary>
+        public static Device Find(DomainModel.SystemInformation systemInformation, string deviceId) =>
+            Flatten(systemInformation?.DeviceListMessage?.Devices).FirstOrDefault(d => d.DeviceID == deviceId);
     }
 
     public interface ITerminateAgents

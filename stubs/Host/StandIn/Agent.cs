@@ -34,6 +34,9 @@ namespace Torritix.SupportAssist.Client.StandIn
 
         public object GetInternalPlugin(Type type) => internalPlugins.FirstOrDefault(type.IsInstanceOfType);
 
+        /// <summary>Whether the hardware diagnostics sub-agent is loaded.</summary>
+        public bool SubAgentLoaded { get; private set; }
+
         /// <summary>The hardware diagnostics sub-agent, loaded on first use when the data file allows it.</summary>
         public object GetExternalPlugin(Type type, EServiceType serviceType)
         {
@@ -44,15 +47,18 @@ namespace Torritix.SupportAssist.Client.StandIn
             lock (internalPlugins)
             {
                 hardwareDiagnostics ??= new HardwareDiagnostics(Data, DataStore);
+                SubAgentLoaded = true;
                 return type.IsInstanceOfType(hardwareDiagnostics) ? hardwareDiagnostics : null;
             }
         }
 
+        /// <summary>Stops the sub-agent (a run going on ends); it loads again on next use, behind the same object.</summary>
         public void UnloadSubAgents()
         {
             lock (internalPlugins)
             {
-                hardwareDiagnostics = null;
+                hardwareDiagnostics?.Unload();
+                SubAgentLoaded = false;
             }
             Logger.Info("Sub-agents unloaded");
         }

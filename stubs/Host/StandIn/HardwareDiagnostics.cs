@@ -1,7 +1,8 @@
 // Stand-in for the hardware diagnostics sub-agent (an external plug-in, not here): enumerates
 // the machine data file's devices and categories, runs a script's tests on the devices that have
 // it with the results the data file gives, writes the result files and reports progress through
-// OnProgressChanged. See README.
+// OnProgressChanged. The agent hands out one object for the sub-agent; unloading stops its work
+// and keeps the object, so the plug-in's subscription to OnProgressChanged stays. See README.
 using System.Security;
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DiagsHelper;
@@ -14,7 +15,6 @@ namespace Torritix.SupportAssist.Client.StandIn
     public class HardwareDiagnostics : IHardwareDiagnostics
     {
         private const int InvalidOrNoScripts = 1064;
-        private const int MultipleRequest = 1056;
         private readonly ILogger Logger = LogManager.GetLogger(typeof(HardwareDiagnostics));
         private readonly MachineData data;
         private readonly CentralDataStore dataStore;
@@ -29,7 +29,7 @@ namespace Torritix.SupportAssist.Client.StandIn
         public event EventHandler<MessageResponse> OnProgressChanged;
 
         /// <summary>Reports enumeration progress, then the devices and categories at 100.</summary>
-        public Task GetSystemInfoAsync(SystemInfoRequest request) => Task.Run(() =>
+        public Task GetSystemInfoAsync(SystemInfoRequest request) => OnOwnThread(() =>
         {
             foreach (int percent in new[] { 0, 25, 50, 75 })
             {
@@ -43,7 +43,10 @@ namespace Torritix.SupportAssist.Client.StandIn
             });
         });
 
-        /// <summary>Runs each selected script on its devices; one run at a time.</summary>
+        /// <summary>
+        /// Runs each selected script on its devices. One run at a time: a request while a run goes on
+        /// is answered by the messages of the run going on.
+        /// </summary>
         public Task RunTestAsync(RunTestRequest request)
         {
             List<(string DeviceId, string Script)> tests = request.SelectedDevices.SelectMany(TestsOf).ToList();
@@ -55,10 +58,10 @@ namespace Torritix.SupportAssist.Client.StandIn
             var cancellation = new CancellationTokenSource();
             if (Interlocked.CompareExchange(ref running, cancellation, null) != null)
             {
-                RaiseError(request.RequestDetails, MultipleRequest, "A diagnostics run is in progress");
+                Logger.Info("A diagnostics run is in progress; it answers this request");
                 return Task.CompletedTask;
             }
-            return Task.Run(() =>
+            return OnOwnThread(() =>
             {
                 var completed = new List<TestsCompleted>();
                 for (int i = 0; i < tests.Count && !cancellation.IsCancellationRequested; i++)
@@ -95,6 +98,9 @@ namespace Torritix.SupportAssist.Client.StandIn
             return Task.CompletedTask;
         }
 
+        /// <summary>The sub-agent is unloaded: a run going on ends as cancelled.</summary>
+        public void Unload() => Volatile.Read(ref running)?.Cancel();
+
         /// <summary>The devices a script applies to: the one named, else every device listed with the script.</summary>
         private IEnumerable<(string, string)> TestsOf(SelectedDeviceInfo selected)
         {
@@ -122,13 +128,15 @@ namespace Torritix.SupportAssist.Client.StandIn
                 "<Tests>" + string.Concat(completed.Select(t => $"<Test device=\"{SecurityElement.Escape(t.DeviceId)}\" script=\"{SecurityElement.Escape(t.Name)}\" result=\"{t.Result}\"/>")) + "</Tests>");
         }
 
+        /// <summary>The sub-agent works in its own process: its waits take no thread of the plug-in's pool.</summary>
+        private static Task OnOwnThread(Action work) => Task.Factory.StartNew(work, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+
         private void Raise(RequestDetails requestDetails, int progress, object responseData) =>
             OnProgressChanged?.Invoke(this, new MessageResponse { ResponseData = responseData, Progress = progress, RequestDetails = new List<RequestDetails> { requestDetails } });
 
         private void RaiseError(RequestDetails requestDetails, int code, string description) =>
             OnProgressChanged?.Invoke(this, new MessageResponse
             {
-                ResponseData = new DiagsRunningInformation(),
                 Progress = 100,
                 ErrorDetails = new ErrorDetails { Code = code, Description = description },
                 RequestDetails = new List<RequestDetails> { requestDetails }
