@@ -590,7 +590,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             if (InstallHTimeOut)
             {
-                DlmResponse dlmObj = JsonSerializer.Deserialize<DlmResponse>(response.data.ToString(), JsonSerializerOptionsUtility.JsonSerializeConverterOptions());
+                DlmResponse dlmObj = JsonSerializer.Deserialize<DlmResponse>(JsonSerializer.Serialize(response.data), JsonSerializerOptionsUtility.JsonSerializeConverterOptions());
                 dlmObj.FileProgress.ForEach(x => x.Status = EDriverInstallationStatus.Timeout);
                 response.data = JsonSerializer.Serialize(dlmObj);
                 response.FinalResponse = true;

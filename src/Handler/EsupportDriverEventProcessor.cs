@@ -64,8 +64,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
 
             // Both the driver scan and download states are removed, so neither a scan nor a
             // download is seen as pending afterwards.
-            DbHandler.RemoveServiceState(EOperationType.GET_DRIVERS);
-            DbHandler.RemoveServiceState(EOperationType.DRIVER_DOWNLOAD);
+            DbHandler.RemoveServiceState(EOperationType.DriverScan);
+            DbHandler.RemoveServiceState(EOperationType.DriverInstall);
             DriverResponse = DetectUtility.GetDriverServiceResponse();
         }
     }

@@ -40,7 +40,7 @@ namespace Torritix.SupportAssist.Client.MessageRouter
         /// <summary>Hands the command to the handler named MessageId + "Api".</summary>
         void ProcessInternalRequest(BaseCommand command);
 
-        /// <summary>Hands a response to the handler of the job it answers (job kind + "Api").</summary>
+        /// <summary>Hands a response to the handler of the job whose request it answers (job kind + "Api").</summary>
         void ProcessInternalResponse(MessageResponse response, List<JobDetails> jobDetails);
     }
 
@@ -75,11 +75,10 @@ namespace Torritix.SupportAssist.Client.MessageRouter
 
         public void ProcessInternalResponse(MessageResponse response, List<JobDetails> jobDetails)
         {
-            JobDetails job = jobDetails?.FirstOrDefault(j => response.RequestDetails?.Any(r => r.RequestId == j.RequestId) ?? false)
-                             ?? jobDetails?.LastOrDefault();
+            JobDetails job = jobDetails?.FirstOrDefault(j => response.RequestDetails?.Any(r => r.RequestId == j.RequestId) ?? false);
             if (job == null)
             {
-                Logger.Info("No job in progress for the response; dropped");
+                Logger.Info($"No job in progress for the response to {response.MessageId}; dropped");
                 return;
             }
             Find(job.MessageId.ToString())?.Invoke(response);

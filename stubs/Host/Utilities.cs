@@ -155,7 +155,7 @@ namespace Torritix.SupportAssist.Client.Utilities
 
     /// <summary>
     /// Runs processes for the service. The impersonated user is the user this process runs as;
-    /// administrator means root.
+    /// administrator means root, unless the data file says otherwise.
     /// </summary>
     public class ServiceWindowLauncher : IServiceWindowLauncher
     {
@@ -164,7 +164,8 @@ namespace Torritix.SupportAssist.Client.Utilities
         public WindowsIdentity GetImpersonatedIdentity(bool throwOnFail) =>
             new WindowsIdentity(Environment.UserName, new SecurityIdentifier("S-1-5-21-" + UserId()));
 
-        public bool CheckAdminPrivilegesForCurrentUser() => UserId() == 0;
+        /// <summary>The data file's UserIsAdmin when it is set; otherwise whether this process runs as root.</summary>
+        public bool CheckAdminPrivilegesForCurrentUser() => MachineData.Current?.UserIsAdmin ?? UserId() == 0;
 
         /// <summary>Logs the command line it was given and runs nothing: it would act on this machine.</summary>
         public bool StartProcess(string fileName, string arguments, bool hideWindow, string workingDirectory, string userName)
@@ -203,15 +204,17 @@ namespace Torritix.SupportAssist.Client.Utilities
     /// <summary>Calls a key's time-out callback when no progress is reset within its time-out.</summary>
     public class MessageTracker : IMessageTracker
     {
-        private readonly Dictionary<EMessageTrackerkey, (Timer Timer, int Seconds)> trackers = new();
+        private readonly Dictionary<EMessageTrackerkey, Tracker> trackers = new();
 
         public void Register(EMessageTrackerkey key, Action onTimeOut, int timeOutInSeconds)
         {
             lock (trackers)
             {
                 UnRegister(key);
-                var timer = new Timer(_ => { UnRegister(key); onTimeOut(); }, null, TimeSpan.FromSeconds(timeOutInSeconds), Timeout.InfiniteTimeSpan);
-                trackers[key] = (timer, timeOutInSeconds);
+                var tracker = new Tracker { OnTimeOut = onTimeOut, Seconds = timeOutInSeconds };
+                tracker.Timer = new Timer(_ => Expire(key, tracker), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+                trackers[key] = tracker;
+                tracker.Timer.Change(TimeSpan.FromSeconds(timeOutInSeconds), Timeout.InfiniteTimeSpan);
             }
         }
 
@@ -235,6 +238,43 @@ namespace Torritix.SupportAssist.Client.Utilities
                     tracker.Timer.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// Lets the key's time-out run out now, as its timer does when no progress came in time:
+        /// unregisters it and calls its callback. Nothing happens when the key is not registered.
+        /// </summary>
+        public void TimeOut(EMessageTrackerkey key)
+        {
+            Tracker tracker;
+            lock (trackers)
+            {
+                trackers.TryGetValue(key, out tracker);
+            }
+            if (tracker != null)
+            {
+                Expire(key, tracker);
+            }
+        }
+
+        private void Expire(EMessageTrackerkey key, Tracker tracker)
+        {
+            lock (trackers)
+            {
+                if (!trackers.TryGetValue(key, out var registered) || registered != tracker)
+                {
+                    return;
+                }
+                UnRegister(key);
+            }
+            tracker.OnTimeOut();
+        }
+
+        private sealed class Tracker
+        {
+            public Timer Timer { get; set; }
+            public Action OnTimeOut { get; set; }
+            public int Seconds { get; set; }
         }
     }
 }

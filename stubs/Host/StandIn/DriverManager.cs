@@ -1,6 +1,7 @@
 // Stand-in for the agent's driver manager plug-in (not here): a scan finds the machine data
 // file's driver catalogue (less the installed drivers), an install marks the chosen drivers
-// installed; both report progress through DriverProgressChangedEvent. See README.
+// installed; both report progress through DriverProgressChangedEvent, each message a step after
+// the last, as from the agent's own process. See README.
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.DriverUpdate;
@@ -47,8 +48,8 @@ namespace Torritix.SupportAssist.Client.StandIn
             {
                 for (int step = 0; step < Steps && !token.IsCancellationRequested; step++)
                 {
-                    Report(requestDetails, Progress(EDriverOperationCategory.Scan, EDriverStage.Scan, step * 100 / Steps, null));
                     Pause(token);
+                    Report(requestDetails, Progress(EDriverOperationCategory.Scan, EDriverStage.Scan, step * 100 / Steps, null));
                 }
                 var final = Progress(EDriverOperationCategory.Scan, EDriverStage.Completed, 100, null);
                 if (token.IsCancellationRequested)
@@ -77,6 +78,10 @@ namespace Torritix.SupportAssist.Client.StandIn
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Downloads and installs the drivers one after the other; a cancel stops before the next
+        /// stage, and the drivers not installed by then end cancelled.
+        /// </summary>
         public Task DownloadInstallAsync(RequestDetails requestDetails, string sessionId, List<DriverScanDetails> drivers, string downloadPath, string locale)
         {
             if (!TryBegin(requestDetails, EDriverOperationCategory.DriverDownloadAndInstall, out CancellationToken token))
@@ -87,24 +92,25 @@ namespace Torritix.SupportAssist.Client.StandIn
             {
                 var files = drivers.Select(d => new FileProgress { DriverId = d.DriverId, FileUniqueId = d.FileUniqueId, FileName = d.FileName, Status = EDriverInstallationStatus.Pending }).ToList();
                 string totalSize = drivers.Sum(d => d.DriverSize ?? 0).ToString();
+                int stagesDone = 0;
                 for (int i = 0; i < drivers.Count && !token.IsCancellationRequested; i++)
                 {
-                    foreach (var stage in new[] { EDriverInstallationStatus.Downloading, EDriverInstallationStatus.Installing, EDriverInstallationStatus.Success })
+                    foreach (var stage in new[] { EDriverStage.Download, EDriverStage.Install })
                     {
-                        files[i].Status = stage;
-                        files[i].Progress = stage == EDriverInstallationStatus.Success ? 100 : 50;
-                        var progress = Progress(EDriverOperationCategory.DriverDownloadAndInstall, stage == EDriverInstallationStatus.Downloading ? EDriverStage.Download : EDriverStage.Install,
-                            ((i * 3) + Array.IndexOf(new[] { EDriverInstallationStatus.Downloading, EDriverInstallationStatus.Installing, EDriverInstallationStatus.Success }, stage) + 1) * 100 / (drivers.Count * 3),
-                            InstallInfo(files, drivers[i], i + 1, totalSize));
-                        if (stage == EDriverInstallationStatus.Success)
+                        Pause(token);
+                        if (token.IsCancellationRequested)
                         {
-                            dataStore.AddInstalledDrivers(new[] { drivers[i].DriverId });
+                            break;
                         }
-                        else
-                        {
-                            Report(requestDetails, progress);
-                            Pause(token);
-                        }
+                        files[i].Status = stage == EDriverStage.Download ? EDriverInstallationStatus.Downloading : EDriverInstallationStatus.Installing;
+                        files[i].Progress = 50;
+                        Report(requestDetails, Progress(EDriverOperationCategory.DriverDownloadAndInstall, stage, ++stagesDone * 100 / (drivers.Count * 2), InstallInfo(files, drivers[i], i + 1, totalSize)));
+                    }
+                    if (!token.IsCancellationRequested)
+                    {
+                        files[i].Status = EDriverInstallationStatus.Success;
+                        files[i].Progress = 100;
+                        dataStore.AddInstalledDrivers(new[] { drivers[i].DriverId });
                     }
                 }
                 files.Where(f => f.Status != EDriverInstallationStatus.Success).ToList().ForEach(f => f.Status = EDriverInstallationStatus.Cancelled);
@@ -115,6 +121,10 @@ namespace Torritix.SupportAssist.Client.StandIn
             });
         }
 
+        /// <summary>
+        /// Starts an operation when none runs; otherwise answers, a step later as the other
+        /// messages come, with a final message whose error tells which operation is running.
+        /// </summary>
         private bool TryBegin(RequestDetails requestDetails, EDriverOperationCategory category, out CancellationToken token)
         {
             lock (sync)
@@ -124,7 +134,7 @@ namespace Torritix.SupportAssist.Client.StandIn
                     token = default;
                     var busy = Progress(category, EDriverStage.None, 0, null);
                     busy.IsFinalResponse = true;
-                    Raise(new MessageResponse
+                    var message = new MessageResponse
                     {
                         MessageId = requestDetails.RequestId,
                         ResponseData = busy,
@@ -134,6 +144,11 @@ namespace Torritix.SupportAssist.Client.StandIn
                             Description = $"A driver {current.OperationCategory} is in progress"
                         },
                         RequestDetails = new List<RequestDetails> { requestDetails }
+                    };
+                    Task.Run(() =>
+                    {
+                        Pause(CancellationToken.None);
+                        Raise(message);
                     });
                     return false;
                 }

@@ -55,6 +55,8 @@ namespace Torritix.SupportAssist.Client.StandIn
         public EProjectType Edition { get; set; }
         public bool MspServiceReady { get; set; } = true;
         public bool FirstServiceStart { get; set; } = true;
+        /// <summary>Whether the logged-in user is an administrator; unset: whether this process runs as root.</summary>
+        public bool? UserIsAdmin { get; set; }
         public DeviceDetails DeviceDetails { get; set; } = new DeviceDetails();
         public InstallDetails InstallDetails { get; set; } = new InstallDetails();
         public Dictionary<string, string> AppSettings { get; set; } = new Dictionary<string, string>();
