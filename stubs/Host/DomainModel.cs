@@ -8,7 +8,7 @@ namespace Torritix.SupportAssist.Client.DomainModel
 
     public enum EAppSetting { GatherConsentSetting, EnableCryptographicSigning, Language }
 
-    public enum EOperationType { None, DriverScan, DriverInstall, GET_DRIVERS, DRIVER_DOWNLOAD, Diagnostics, Enumeration }
+    public enum EOperationType { None, DriverScan, DriverInstall, Diagnostics, Enumeration }
 
     public enum EScanSource { User, API, ClickFix, Esupport, eSupport }
 

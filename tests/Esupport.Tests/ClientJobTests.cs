@@ -94,9 +94,9 @@ namespace Esupport.Tests
             var info = Assert.IsType<ClientSystemInformation>(response.data);
             Assert.Equal("7QK2XW3", info.serviceTagData.serviceTag);
             Assert.Equal("8GB", info.systemInformation.freeMemory);
-            Assert.Equal("Latitude 7440", info.systemInformation.computerSystem.model);
+            Assert.Equal("TX-14 Notebook", info.systemInformation.computerSystem.model);
             Assert.Equal("1.18.2", info.currentSystemConfiguration.bios.biosVersion);
-            Assert.Equal("Microsoft Windows 11 Pro", info.currentSystemConfiguration.operatingSystem.caption);
+            Assert.Equal("Windows 11 Pro", info.currentSystemConfiguration.operatingSystem.caption);
             Assert.Equal("C:", Assert.Single(info.currentSystemConfiguration.logicalDisks).name);
             Assert.Equal("WT64A", info.OSCode);
             Assert.Equal(new[] { "2000-0141", null }, info.hardwareAlerts.Select(a => a.ErrorCode));
@@ -148,7 +148,7 @@ namespace Esupport.Tests
             Assert.Equal("7QK2XW3", details.Servicetag);
             Assert.True(DateTime.UtcNow - details.CollectionDate < TimeSpan.FromMinutes(1));
             var av = Assert.Single(details.AVDetails);
-            Assert.Equal("Total Protection", av.ProductName);
+            Assert.Equal("Guard Suite", av.ProductName);
             Assert.True(av.IsMcAfee);
             Assert.Equal(27, av.DaysLeft);
         }
