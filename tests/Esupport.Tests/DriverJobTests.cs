@@ -52,6 +52,10 @@ namespace Esupport.Tests
             Assert.Equal(new[] { "RN7Y1", "K3P9D", "B1OS7" }, final.GetProperty("data").GetProperty("Updates").EnumerateArray().Select(u => u.GetProperty("DriverId").GetString()));
             Assert.Equal(TestAgent.Data.DeviceDetails.ServiceTag, final.GetProperty("data").GetProperty("ServiceTag").GetString());
             Assert.DoesNotContain(DataStoreStates(), s => s.OperationType == EOperationType.DriverScan);
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssist", "Agent", "logs", "ESupport",
+                $"{TestAgent.Data.DeviceDetails.ServiceTag}_ESupport_{DateTime.UtcNow:yyyyMMdd}.json");
+            // The answer is sent before its record is written.
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("\"SessionId\":\"t1\",\"OperationName\":\"getdriverscanstatus\""), TimeSpan.FromSeconds(5)));
         }
 
         [Fact]

@@ -118,26 +118,5 @@ namespace Esupport.Tests
                 listener.Stop();
             }
         }
-
-        [Fact]
-        public void UnsignedStatusIsAnsweredAndItsFinalAnswerLogged()
-        {
-            string url = TestAgent.StartListener();
-            string jobId = ((Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDriverServiceResponse)TestAgent.Methods
-                .CallServiceMethod("clientservice", "rundriverscan", new Dictionary<string, string> { ["sessionId"] = "web" })).JobId;
-
-            JsonElement status = default;
-            Assert.True(SpinWait.SpinUntil(() =>
-            {
-                status = Get(url + $"clientservice/getdriverscanstatus?s_id=logged-session&JobId={jobId}");
-                return status.GetProperty("FinalResponse").GetBoolean();
-            }, TimeSpan.FromSeconds(20)));
-
-            Assert.True(status.GetProperty("success").GetBoolean());
-            Assert.Equal("7QK2XW3", status.GetProperty("serviceTag").GetString());
-            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssist", "Agent", "logs", "ESupport",
-                $"7QK2XW3_ESupport_{DateTime.UtcNow:yyyyMMdd}.json");
-            Assert.Contains("\"SessionId\":\"logged-session\",\"OperationName\":\"getdriverscanstatus\"", File.ReadAllText(log));
-        }
     }
 }
