@@ -24,10 +24,13 @@ namespace Torritix.SupportAssist.Client.DomainModel.DriverUpdate
         SCAN_RESULT_FAILED, CATALOG_NULL, DOWNLOAD_STATUS_FAILED, PARSING_FAILED_DDL_VALIDITY, CORRUPT_SIGNATURE, CATALOG_URL_INVALID,
         DriverUpdateDriverDetailsNotAvailable, DriverUpdateDriverScanTimeout, DriverUpdateGetInstallationStatusProcessRequestFailure,
         DriverUpdateGetInstalledDriverDetailsProcessRequestFailure, DriverUpdateIsUserAdminCheckFailed,
-        DriverUpdateOperationInProgressDriverInstall, DriverUpdateOperationInProgressDriverScan,
         DriverUpdateRunDriverScanProcessRequestFailure, DriverUpdateS2DDriverInstallProcessRequestFailure,
         DriverUpdateS2DProcessRequestFailure, SUPPORTASSIST_CLIENT_INFO_COLLECTION_FAILED,
-        SUPPORTASSIST_CYBERPROTECT_DETAILS_COLLECTION_FAILED
+        SUPPORTASSIST_CYBERPROTECT_DETAILS_COLLECTION_FAILED,
+
+        /// <summary>The plug-in's names for the driver manager's operation-in-progress codes.</summary>
+        DriverUpdateOperationInProgressDriverInstall = IMPORTANT_OPERATION_IN_PROGRESS,
+        DriverUpdateOperationInProgressDriverScan = SCAN_IN_PROGRESS
     }
 
     /// <summary>One driver update found by a scan.</summary>

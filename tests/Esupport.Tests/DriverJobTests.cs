@@ -160,12 +160,14 @@ namespace Esupport.Tests
             string scanJob = Call("rundriverscan").JobId;
             EsupportDriverServiceResponse install = Call("downloadandautoinstall", ("args", NewDriversArgs));
             Assert.False(install.success);
+            Assert.Equal("SVC_ANOTHER_SCAN_INPROGRESS", install.Exception.Code);
             Assert.Equal("Scan", install.OperationName);
             ScanToEnd(scanJob);
 
             Call("downloadandautoinstall", ("args", NewDriversArgs));
             EsupportDriverServiceResponse scan = Call("rundriverscan");
             Assert.False(scan.success);
+            Assert.Equal("SVC_ANOTHER_INSTALL_INPROGRESS", scan.Exception.Code);
             Assert.Null(scan.JobId);
             Until(() => Call("dlmcommand"), r => r.FinalResponse);
         }
