@@ -342,7 +342,7 @@ namespace Esupport.Tests
         }
 
         /// <summary>
-        /// Polls a status method until it answers the result stage; every answer with its stage and
+        /// Polls a status method until its final answer; every answer with its stage and
         /// progress when answered (the answers share the live status object).
         /// </summary>
         private static List<Answer> Poll(string method, string jobId)
@@ -353,9 +353,11 @@ namespace Esupport.Tests
             {
                 EsupportDiagsServiceResponse response = Call(method, ("JobId", jobId));
                 var status = response.data as StatusServiceResponse;
-                answers.Add(new Answer(response, status?.CurrentStage, status?.Progress?.CurrentValue ?? 0));
+                string stage = status?.CurrentStage;
+                answers.Add(new Answer(response, stage, status?.Progress?.CurrentValue ?? 0));
                 Assert.Null(response.Exception?.Code);
-                if (status?.CurrentStage == Result)
+                // The final diagnostics answer may still name the Diagnostic stage at 100 (the plug-in's rule).
+                if (stage == Result || response.data is DiagsScanFinalResponse)
                 {
                     return answers;
                 }
