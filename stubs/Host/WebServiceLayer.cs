@@ -319,8 +319,6 @@ namespace Torritix.SupportAssist.Client.WebServiceLayer
 
 namespace Torritix.SupportAssist.Client.WebServiceLayer.External
 {
-    using System.Text.Json;
-
     public static class JsonFileWriter
     {
         public static void WriteJsonFileData(string filePath, object data) => File.WriteAllText(filePath, JsonSerializer.Serialize(data));

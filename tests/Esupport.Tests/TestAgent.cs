@@ -52,7 +52,6 @@ namespace Esupport.Tests
         /// </summary>
         public static string StartListener()
         {
-            _ = Agent;
             Processor.StartEsupportServiceAsync().GetAwaiter().GetResult();
             var listener = (HttpListenerServiceFacade)UnityResolver.ServiceProvider.GetService<IHttpListener>();
             SpinWait.SpinUntil(() => listener.IsListening, TimeSpan.FromSeconds(10));

@@ -22,7 +22,7 @@ namespace Torritix.SupportAssist.Client.StandIn
             DataStore = new CentralDataStore(data);
             Scheduler = new Scheduler(this);
             FileUpload = new FileUpload(data);
-            internalPlugins = new List<object> { DataStore, new DriverManager(DataStore), Scheduler, FileUpload, new PolicyManager(data), new TpmHelper(data) };
+            internalPlugins = new List<object> { DataStore, new DriverManager(data, DataStore), Scheduler, FileUpload, new PolicyManager(data), new TpmHelper(data) };
         }
 
         public static Agent FromFile(string path) => new Agent(MachineData.Load(path));

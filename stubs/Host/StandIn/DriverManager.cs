@@ -19,10 +19,10 @@ namespace Torritix.SupportAssist.Client.StandIn
         private DriverUpdateProgressResponse current;
         private CancellationTokenSource cancellation;
 
-        public DriverManager(CentralDataStore dataStore)
+        public DriverManager(MachineData data, CentralDataStore dataStore)
         {
+            this.data = data;
             this.dataStore = dataStore;
-            data = MachineData.Current;
         }
 
         public event EventHandler<MessageResponse> DriverProgressChangedEvent;

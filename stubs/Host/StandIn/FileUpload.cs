@@ -54,7 +54,7 @@ namespace Torritix.SupportAssist.Client.StandIn
 
         private string NewUploadFolder(string kind)
         {
-            string folder = Path.Combine(data.UploadFolder ?? Path.Combine(ProgramDataDir, "uploads"), $"{kind}_{DateTime.Now:yyyyMMddHHmmssfff}_{Guid.NewGuid():N}"[..(kind.Length + 27)]);
+            string folder = Path.Combine(data.UploadFolder ?? Path.Combine(ProgramDataDir, "uploads"), $"{kind}_{DateTime.Now:yyyyMMddHHmmssfff}_{Guid.NewGuid().ToString("N")[..8]}");
             Directory.CreateDirectory(folder);
             return folder;
         }

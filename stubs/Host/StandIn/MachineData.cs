@@ -45,8 +45,7 @@ namespace Torritix.SupportAssist.Client.StandIn
         public static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true,
-            Converters = { new JsonStringEnumConverter() },
-            WriteIndented = true
+            Converters = { new JsonStringEnumConverter() }
         };
 
         /// <summary>The data of the agent built last.</summary>
