@@ -48,7 +48,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         /// <returns>Response object.</returns>
         public EsupportClientSysInfoServiceResponse ProcessRequest(EsupportRequest requestObj)
         {
-            // Starts as a success response, so a command key other than GetClientInfo returns this
+            // Starts as a success response, so a command key other than ClientSystemInfo returns this
             // default success with no data.
             EsupportClientSysInfoServiceResponse responseObj = DetectUtility.GetServiceClientSysInfoResponse(true);
             try
