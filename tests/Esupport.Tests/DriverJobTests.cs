@@ -4,6 +4,7 @@ using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.DriverUpdate;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Helper;
+using Torritix.SupportAssist.Client.Plugin.Esupport.Interface;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Models;
 using Torritix.SupportAssist.Client.Utilities;
 using Torritix.SupportAssist.Client.Utilities.Contracts;
@@ -13,8 +14,10 @@ namespace Esupport.Tests
 {
     /// <summary>
     /// The driver jobs (scan, scan status, cancel, install, install status, device drivers,
-    /// installed drivers, restart) through the stand-in driver manager. Each test leaves the driver
-    /// manager idle and puts back the driver data it changed.
+    /// installed drivers, restart) through the stand-in driver manager. Each test, passed or failed,
+    /// leaves the driver manager idle, no driver state and the driver data as it found them.
+    /// Operations that a test must catch in their middle take a second or more a step, so a busy
+    /// machine still catches them there; a cancel ends them at once.
     /// </summary>
     public sealed class DriverJobTests : IDisposable
     {
@@ -27,7 +30,16 @@ namespace Esupport.Tests
 
         public void Dispose()
         {
-            Until(() => DriverManagerIdle() && !DataStoreStates().Any(s => s.OperationType is EOperationType.DriverScan or EOperationType.DriverInstall), idle => idle);
+            // What still runs is cancelled; what a failed test left is cleared as the plug-in clears
+            // it at a job's end, so one failure stays one failure.
+            DriverManager.CancelAsync(new RequestDetails { RequestId = "test-end", ScanSource = EScanSource.User }, "t1").Wait();
+            Until(DriverManagerIdle, idle => idle);
+            if (!SpinWait.SpinUntil(() => !DataStoreStates().Any(s => s.OperationType is EOperationType.DriverScan or EOperationType.DriverInstall), TimeSpan.FromSeconds(5)))
+            {
+                var events = UnityResolver.ServiceProvider.GetService<IEsupportDriverEventProcessor>();
+                events.ClearAllData(null, EApiMessageId.DriverScan);
+                events.ClearAllData(null, EApiMessageId.DriverInstall);
+            }
             TestAgent.Data.DriverScans = driverScans;
             TestAgent.Data.LastScanDrivers = lastScanDrivers;
             TestAgent.Data.InstalledDriverIds = installedDriverIds;
@@ -38,13 +50,14 @@ namespace Esupport.Tests
         [Fact]
         public void RunDriverScanGivesAJobIdWhoseStatusOverHttpShowsProgressThenTheFoundUpdates()
         {
-            TestAgent.Data.DriverOperationSeconds = 2; // time for answers over HTTP between the steps
+            string url = TestAgent.StartListener() + "clientservice/getdriverscanstatus?s_id=t1&JobId=";
+            TestAgent.Data.DriverOperationSeconds = 5; // time for answers over HTTP between the steps
             EsupportDriverServiceResponse started = Call("rundriverscan");
             Assert.True(started.success);
             Assert.False(string.IsNullOrEmpty(started.JobId));
             Assert.Contains(DataStoreStates(), s => s.OperationType == EOperationType.DriverScan);
 
-            List<JsonElement> answers = HttpUntilFinal($"clientservice/getdriverscanstatus?s_id=t1&JobId={started.JobId}");
+            List<JsonElement> answers = HttpUntilFinal(url + started.JobId, a => a.GetProperty("ICsource").GetString() == DriverScanSource);
 
             JsonElement final = answers[^1];
             Assert.True(final.GetProperty("success").GetBoolean());
@@ -99,12 +112,13 @@ namespace Esupport.Tests
         public void DownloadAndAutoInstallInstallsTheChosenDriversWithProgressPerFileOverHttp()
         {
             ScanToEnd(Call("rundriverscan").JobId);
-            TestAgent.Data.DriverOperationSeconds = 2; // time for answers over HTTP between the steps
+            string url = TestAgent.StartListener() + "downloadservice/dlmcommand?s_id=t1";
+            TestAgent.Data.DriverOperationSeconds = 5; // time for answers over HTTP between the steps
 
             EsupportDriverServiceResponse started = Call("downloadandautoinstall", ("args", NewDriversArgs), ("locale", "en-US"));
             Assert.True(started.success);
 
-            List<JsonElement> answers = HttpUntilFinal("downloadservice/dlmcommand?s_id=t1");
+            List<JsonElement> answers = HttpUntilFinal(url);
 
             JsonElement progress = answers.First(a => !a.GetProperty("FinalResponse").GetBoolean() && a.GetProperty("data").ValueKind == JsonValueKind.Object).GetProperty("data");
             Assert.Matches("^[12]-2$", progress.GetProperty("InstallationStatus").GetString());
@@ -121,7 +135,7 @@ namespace Esupport.Tests
         public void DlmCommandCancelStopsTheInstall()
         {
             ScanToEnd(Call("rundriverscan").JobId);
-            TestAgent.Data.DriverOperationSeconds = 2; // the cancel comes while the first file downloads
+            TestAgent.Data.DriverOperationSeconds = 10; // the cancel comes while the first file downloads
             Call("downloadandautoinstall", ("args", NewDriversArgs));
             Until(() => Call("dlmcommand"), r => r.data != null);
 
@@ -187,7 +201,7 @@ namespace Esupport.Tests
         [Fact]
         public void AScanTimeOutGivesTheTimeOutErrorAndTheDriverManagersErrorReachesTheNextScan()
         {
-            TestAgent.Data.DriverOperationSeconds = 1; // the old scan still runs when the next one is asked
+            TestAgent.Data.DriverOperationSeconds = 5; // the old scan still runs when the next one is asked
             string jobId = Call("rundriverscan").JobId;
 
             Tracker.TimeOut(EMessageTrackerkey.SupportAssistProgress);
@@ -204,7 +218,7 @@ namespace Esupport.Tests
         public void AnInstallTimeOutMarksEveryFileTimedOut()
         {
             ScanToEnd(Call("rundriverscan").JobId);
-            TestAgent.Data.DriverOperationSeconds = 1; // the time-out comes while the install runs
+            TestAgent.Data.DriverOperationSeconds = 10; // the time-out comes while the install runs
             Call("downloadandautoinstall", ("args", NewDriversArgs));
             Until(() => Call("dlmcommand"), r => r.data != null);
 
@@ -229,8 +243,11 @@ namespace Esupport.Tests
             Assert.Null(scan.JobId);
         }
 
-        private static bool DriverManagerIdle() =>
-            ((IDriverManager)TestAgent.Agent.GetInternalPlugin(typeof(IDriverManager))).GetCurrentDriverProgressAsync().Result == null;
+        private static readonly string DriverScanSource = ICSource.DRIVER_SCAN.ToString();
+
+        private static IDriverManager DriverManager => (IDriverManager)TestAgent.Agent.GetInternalPlugin(typeof(IDriverManager));
+
+        private static bool DriverManagerIdle() => DriverManager.GetCurrentDriverProgressAsync().Result == null;
 
         private static MessageTracker Tracker => (MessageTracker)UnityResolver.ServiceProvider.GetService<IMessageTracker>();
 
@@ -262,16 +279,19 @@ namespace Esupport.Tests
             return Assert.IsType<EsupportDriverServiceResponse>(TestAgent.Methods.CallServiceMethod(service, method, args));
         }
 
-        /// <summary>Asks an unsigned method over HTTP until its final answer; returns every answer.</summary>
-        private static List<JsonElement> HttpUntilFinal(string pathAndQuery)
+        /// <summary>Asks an unsigned method over HTTP until its final answer (FinalResponse, and final as the plug-in's final branch marks it); returns every answer.</summary>
+        private static List<JsonElement> HttpUntilFinal(string url, Func<JsonElement, bool> finalBranch = null)
         {
-            string url = TestAgent.StartListener() + pathAndQuery;
             var answers = new List<JsonElement>();
-            Until(() => { answers.Add(JsonDocument.Parse(Http.GetStringAsync(url).Result).RootElement); return answers[^1]; }, a => a.GetProperty("FinalResponse").GetBoolean());
+            Until(() => { answers.Add(JsonDocument.Parse(Http.GetStringAsync(url).Result).RootElement); return answers[^1]; }, a => a.GetProperty("FinalResponse").GetBoolean() && (finalBranch == null || finalBranch(a)));
             return answers;
         }
 
-        /// <summary>Asks the scan status until the final answer, which it returns.</summary>
-        private static EsupportDriverServiceResponse ScanToEnd(string jobId) => Until(() => Call("getdriverscanstatus", ("JobId", jobId)), r => r.FinalResponse);
+        /// <summary>
+        /// Asks the scan status until the plug-in's final answer, which it returns. An answer can
+        /// show FinalResponse before that: the scan may end while the method answers its live
+        /// response; the final branch marks its answer DRIVER_SCAN.
+        /// </summary>
+        private static EsupportDriverServiceResponse ScanToEnd(string jobId) => Until(() => Call("getdriverscanstatus", ("JobId", jobId)), r => r.FinalResponse && r.ICsource == DriverScanSource);
     }
 }
