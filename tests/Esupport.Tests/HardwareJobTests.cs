@@ -18,11 +18,32 @@ namespace Esupport.Tests
     /// <summary>
     /// The hardware diagnostics jobs (diagnosticsservice): device list, diagnostics, history and
     /// cancel, through the stand-in hardware diagnostics sub-agent. Each test ends its own jobs, as
-    /// the web page does, so the next one starts clean.
+    /// the web page does, and the sub-agent's work for them, so the next one starts clean.
     /// </summary>
     public class HardwareJobTests
     {
         private const string Result = nameof(DiagnosticScanStage.Result);
+
+        /// <summary>
+        /// The sub-agent's enumerations and test runs begun and ended, from its progress messages
+        /// (0 begins one, 100 ends it). The plug-in replays each device list and diagnostics
+        /// request on the job's first status poll, so the sub-agent may still work after the
+        /// job's final answer.
+        /// </summary>
+        private static int workBegun, workEnded;
+
+        static HardwareJobTests() =>
+            ((IHardwareDiagnostics)TestAgent.Agent.GetExternalPlugin(typeof(IHardwareDiagnostics), EServiceType.HardwareDiags)).OnProgressChanged += (_, message) =>
+            {
+                if (message.ResponseData != null && message.Progress == 0)
+                {
+                    Interlocked.Increment(ref workBegun);
+                }
+                else if (message.ResponseData != null && message.Progress == 100)
+                {
+                    Interlocked.Increment(ref workEnded);
+                }
+            };
 
         [Fact]
         public void GetDeviceListEnumeratesOnceAndAgainOnlyWhenForced()
@@ -52,7 +73,7 @@ namespace Esupport.Tests
         {
             string jobId = JobIdOf(Call("getdevicelist", ("force", "true")));
 
-            List<Answer> answers = Poll("getdeviceliststatus", jobId);
+            List<Answer> answers = Poll("getdeviceliststatus", jobId, forced: true);
 
             Assert.Contains(answers, a => a.Stage == nameof(DiagnosticScanStage.Enumeration) && a.Progress is > 0 and < 100);
             Assert.Equal(100, answers.Last().Progress);
@@ -68,6 +89,7 @@ namespace Esupport.Tests
         [Fact]
         public void GetDeviceListStatusIsAnsweredOverHttpWithoutASignature()
         {
+            ListDevices();
             string baseUrl = TestAgent.StartListener();
             string jobId = JobIdOf(Call("getdevicelist"));
             using var http = new HttpClient();
@@ -342,28 +364,37 @@ namespace Esupport.Tests
         }
 
         /// <summary>
-        /// Polls a status method until its final answer; every answer with its stage and
-        /// progress when answered (the answers share the live status object).
+        /// Polls a status method until its final answer, the one on which the plug-in forgets the
+        /// job, then waits for the sub-agent's work (a forced device list's replay enumerates
+        /// again); every answer with its stage and progress when answered (the answers share the
+        /// live status object, so the final one is read when the sub-agent is done).
         /// </summary>
-        private static List<Answer> Poll(string method, string jobId)
+        private static List<Answer> Poll(string method, string jobId, bool forced = false)
         {
+            int begun = workBegun;
+            var jobType = method == "getdeviceliststatus" ? ESupportJobType.DeviceList : ESupportJobType.RunDiags;
             var answers = new List<Answer>();
             DateTime deadline = DateTime.Now.AddSeconds(30);
             while (DateTime.Now < deadline)
             {
                 EsupportDiagsServiceResponse response = Call(method, ("JobId", jobId));
-                var status = response.data as StatusServiceResponse;
-                string stage = status?.CurrentStage;
-                answers.Add(new Answer(response, stage, status?.Progress?.CurrentValue ?? 0));
+                answers.Add(AnswerOf(response));
                 Assert.Null(response.Exception?.Code);
-                // The final diagnostics answer may still name the Diagnostic stage at 100 (the plug-in's rule).
-                if (stage == Result || response.data is DiagsScanFinalResponse)
+                if (!UnityResolver.ServiceProvider.GetService<IESupportJobStatus>().IsJobIdValid(jobType, jobId))
                 {
+                    Assert.True(SpinWait.SpinUntil(() => workBegun - begun >= (forced ? 1 : 0) && workBegun == workEnded, TimeSpan.FromSeconds(20)));
+                    answers[^1] = AnswerOf(response);
                     return answers;
                 }
                 Thread.Sleep(10);
             }
-            throw new TimeoutException($"{method} did not reach {Result}");
+            throw new TimeoutException($"{method} gave no final answer");
+        }
+
+        private static Answer AnswerOf(EsupportDiagsServiceResponse response)
+        {
+            var status = response.data as StatusServiceResponse;
+            return new Answer(response, status?.CurrentStage, status?.Progress?.CurrentValue ?? 0);
         }
 
         private record Answer(EsupportDiagsServiceResponse Response, string Stage, int Progress)
@@ -371,11 +402,15 @@ namespace Esupport.Tests
             public object Data => Response.data;
         }
 
-        /// <summary>The web page's first step: the device list, enumerated when not yet known (or forced).</summary>
+        /// <summary>
+        /// The web page's first step: the device list, enumerated when forced; one not yet known
+        /// is asked with force, whose replay surely enumerates again.
+        /// </summary>
         private static List<EnumerationDiagCategory> ListDevices(bool force = false)
         {
+            force |= HardwareDiagsUtility.CachedEnumerationData?.DiagCategories is not { Count: > 0 };
             string jobId = JobIdOf(Call("getdevicelist", ("force", force.ToString())));
-            return (List<EnumerationDiagCategory>)((DeviceListStatusResponse)Poll("getdeviceliststatus", jobId).Last().Data).DiagCategories;
+            return (List<EnumerationDiagCategory>)((DeviceListStatusResponse)Poll("getdeviceliststatus", jobId, force).Last().Data).DiagCategories;
         }
 
         private static EnumerationDevices DeviceOf(Answer answer, string deviceId) =>
