@@ -290,6 +290,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                     Logger.Info("File does not exists, Creating File");
                     Dictionary<string, object> jsonDictionary = new Dictionary<string, object>();
                     jsonDictionary.Add(ESupportMetaDataJson.ServiceTag.ToString(), serviceTag);
+                    metaDataList.Clear();
                     metaDataList.Add(data);
                     jsonDictionary.Add(ESupportMetaDataJson.SessionDetails.ToString(), metaDataList);
                     JsonFileWriter.WriteJsonFileData(Path.Combine(filePath, fileName), jsonDictionary);

@@ -545,7 +545,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                         ScanSource = EScanSource.User,
                         LaunchContext = ELaunchContext.Local
                     };
-                    if (!string.IsNullOrEmpty(requestDetails.RequestId))
+                    if (requestDetails.RequestId != EApiMessageId.Unknown.ToString())
                     {
                         driverManager.CancelAsync(requestDetails, sessionId);
                         WaitForCancel();
@@ -577,7 +577,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
 
         private void WaitForCancel()
         {
-            AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+            using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
             for (int i = 0; i < 12; i++)
             {
                 autoResetEvent.WaitOne(TimeSpan.FromSeconds(5));

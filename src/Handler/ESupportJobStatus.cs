@@ -31,7 +31,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         private DeviceListStatusResponse deviceListStatusResponse = new DeviceListStatusResponse();
 
         // Backing field for DiagsStatusResponse object
-        private DiagsStatusResponse _diagsStatusResponse;
+        private DiagsStatusResponse _diagsStatusResponse = new DiagsStatusResponse();
 
         // Synchronization object for updating diagnostic status to avoid race conditions
         private static object _syncUpdate = new object();
@@ -727,16 +727,16 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             var systemInfo = new SystemDetails();
             try
             {
-                // The browser name and version are taken from the file version of the parent
-                // process. On any failure the partially filled object is still returned, with the
-                // browser fields left unset.
-                var agentProcess = Process.GetProcessById(AppConstants.ParentProcessId);
-                var browserVersion = FileVersionInfo.GetVersionInfo(agentProcess.MainModule.FileName);
-                systemInfo.BrowserName = browserVersion.ProductName;
-                systemInfo.BrowserVersion = browserVersion.ProductVersion;
                 systemInfo.OSName = "";
                 systemInfo.OSArch = sysArch;
                 systemInfo.OSVersion = osversion;
+                // The browser name and version are taken from the file version of the parent
+                // process. On any failure the partially filled object is still returned, with the
+                // browser fields left unset.
+                using var agentProcess = Process.GetProcessById(AppConstants.ParentProcessId);
+                var browserVersion = FileVersionInfo.GetVersionInfo(agentProcess.MainModule.FileName);
+                systemInfo.BrowserName = browserVersion.ProductName;
+                systemInfo.BrowserVersion = browserVersion.ProductVersion;
             }
             catch (Exception ex)
             {

@@ -98,18 +98,15 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 if (parameters.Count > 0)
                 {
                     // TryGetValue leaves the string null when the key is absent. The ContainsKey
-                    // check below guards the extension call, and only the first flag uses a
-                    // case-insensitive match.
+                    // checks below guard the extension calls; each flag is matched case-insensitively.
                     parameters.TryGetValue(RequestArguments.includeServiceTag.ToString(), out string includeServiceTag);
                     if (parameters.ContainsKey(RequestArguments.includeServiceTag.ToString()) && includeServiceTag.EqualsIgnoreCase("true"))
                         clientInformation.serviceTagData = new ServiceTagData() { serviceTag = DetectUtility.GetServiceTag() };
                     parameters.TryGetValue(RequestArguments.includeHealthInfo.ToString(), out string includeHealthInfo);
-                    // This flag and the next are compared with ==, so only the exact lowercase
-                    // "true" turns them on.
-                    if (parameters.ContainsKey(RequestArguments.includeHealthInfo.ToString()) && includeHealthInfo == "true")
+                    if (parameters.ContainsKey(RequestArguments.includeHealthInfo.ToString()) && includeHealthInfo.EqualsIgnoreCase("true"))
                         clientInformation.systemInformation = ConfigurationManager.getSystemInformation();
                     parameters.TryGetValue(RequestArguments.includeCurrentsystemConfig.ToString(), out string includeCurrentSystemConfig);
-                    if (parameters.ContainsKey(RequestArguments.includeCurrentsystemConfig.ToString()) && includeCurrentSystemConfig == "true")
+                    if (parameters.ContainsKey(RequestArguments.includeCurrentsystemConfig.ToString()) && includeCurrentSystemConfig.EqualsIgnoreCase("true"))
                         clientInformation.currentSystemConfiguration = ConfigurationManager.GetCurrentConfiguration();
                 }
                 // The OS code and hardware alerts are set even when the request carries no

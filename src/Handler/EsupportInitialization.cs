@@ -109,7 +109,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             try
             {
                 // Impersonate the current logged-in user to retrieve their identity
-                WindowsIdentity impersonatedIdentity = _serviceWindowLauncher.GetImpersonatedIdentity(throwOnFail: true);
+                using WindowsIdentity impersonatedIdentity = _serviceWindowLauncher.GetImpersonatedIdentity(throwOnFail: true);
                 if (impersonatedIdentity != null)
                 {
                     // The listener is handed all four ports; which of them it binds is decided
@@ -151,7 +151,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 // For session change or any other scenario, to get the correct user
                 // context the current logged-in user is impersonated to retrieve
                 // the appropriate user SID
-                WindowsIdentity impersonatedIdentity = _serviceWindowLauncher.GetImpersonatedIdentity(throwOnFail: true);
+                using WindowsIdentity impersonatedIdentity = _serviceWindowLauncher.GetImpersonatedIdentity(throwOnFail: true);
                 if (impersonatedIdentity != null)
                 {
                     if (!GetHttpListerRunningStatus())

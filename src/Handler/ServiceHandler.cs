@@ -117,7 +117,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                     requestObj.Request = response;
                     // Matches by key or, failing that, by command key, so a response can reach the
                     // earliest pending request for the same command even if the keys differ.
-                    var req = _requestList.Find(x => x.Key.Equals(requestObj.key) || (x.Request != null && x.Request.CommandKey == esupportKey));
+                    var req = _requestList.Find(x => x.Key.Equals(requestObj.key)) ?? _requestList.Find(x => x.Request != null && x.Request.CommandKey == esupportKey);
                     if (req != null)
                     {
                         req.Response = response;
@@ -149,7 +149,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 {
                     // Same key-or-command matching as the other overload, but a missing match is
                     // not logged.
-                    var req = _requestList.Find(x => x.Key.Equals(response.key) || (x.Request != null && x.Request.CommandKey == response.CommandKey));
+                    var req = _requestList.Find(x => x.Key.Equals(response.key)) ?? _requestList.Find(x => x.Request != null && x.Request.CommandKey == response.CommandKey);
                     if (req != null)
                     {
                         req.Response = response.Response;

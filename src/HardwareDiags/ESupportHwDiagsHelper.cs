@@ -570,7 +570,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                     Logger.Error("Error occurred while Processing RunTest Status Request. " + ex.Message);
                     var deviceResponse = new DeviceListStatusResponse { Locale = locale, JobId = jobId };
                     var exception = GetException(EsupportErrorCode.Error_RunDiagnosticsProgress, "Error occurred in ProcessRunTestStatusRequest method", false);
-                    var esupportResponse = GetEsupportFinalResponse(deviceResponse, exception, ESupportJobType.DeviceList);
+                    var esupportResponse = GetEsupportFinalResponse(deviceResponse, exception, ESupportJobType.RunDiags);
                     CommonFunctions.SetResponse(request, esupportResponse);
                 }
             }
@@ -610,7 +610,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                 // An unparsable or missing period leaves result at 0, which gives history from now
                 // only. Values are capped at 90 days. Negative values are not clamped and push the
                 // start date into the future.
-                var isSuccess = int.TryParse(CommonFunctions.GetESupportRequestParams(request)[RequestArguments.Period.ToString()], out int result);
+                var isSuccess = int.TryParse(CommonFunctions.GetESupportRequestParams(request).GetValueOrDefault(RequestArguments.Period.ToString()), out int result);
                 Logger.Debug($"Scan history period parsing status: {isSuccess}");
                 result = result > 90 ? 90 : result;
                 var startDate = DateTime.Now.AddDays(-result);
@@ -659,11 +659,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             Logger.Debug("Cancel Scan request received at timestamp : " + timestamp);
             var locale = requestArguments.ContainsKey(RequestArguments.locale.ToString()) ? requestArguments[RequestArguments.locale.ToString()].ToString() : string.Empty;
             locale = GetApplicableLanguage(locale);
-            // Convert.ToBoolean throws on anything but "true" or "false". It runs outside the try,
-            // so a bad value is not turned into an error response.
-            bool responseRequired = requestArguments.ContainsKey(RequestArguments.ResponseRequired.ToString()) && Convert.ToBoolean(requestArguments[RequestArguments.ResponseRequired.ToString()].ToString());
             try
             {
+                // Convert.ToBoolean throws on anything but "true" or "false", which the catch turns
+                // into an error response.
+                bool responseRequired = requestArguments.ContainsKey(RequestArguments.ResponseRequired.ToString()) && Convert.ToBoolean(requestArguments[RequestArguments.ResponseRequired.ToString()].ToString());
 
                 if (!JobStatus.IsJobIdValid(currentJob, jobId))
                 {
@@ -801,9 +801,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                         {
                             cancelResponse.data = deviceResponse;
                         }
-                        // This overwrites the data set just above. deviceResponse is always sent
-                        // as data, whatever the value of responseRequired.
+                        // The final response keeps the data chosen above by responseRequired.
+                        object cancelData = cancelResponse.data;
                         cancelResponse = GetEsupportFinalResponse(deviceResponse, deviceStatusResponse.Exception, ESupportJobType.DeviceList);
+                        cancelResponse.data = cancelData;
                         CommonFunctions.SetResponse(request, cancelResponse);
                         break;
                     case ESupportJobType.RunDiags:
@@ -879,7 +880,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                 return true;
             }
 
-            AutoResetEvent waitHandler = new(false);
+            using AutoResetEvent waitHandler = new(false);
             bool status = false;
             // Polls every 2 seconds up to 140 times, so it waits at most about 280 seconds for the
             // stage to reach Result before reporting failure.
@@ -1174,8 +1175,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             runTestRequest.SelectedDevices = selectedDeviceInfos;
             SetDiagnosticScanInformation(diagnosticFlowType, selectedDeviceInfos);
 
-            // An empty device list records a static component error in place of running a test.
-            if (runTestRequest.SelectedDevices.Count > 0)
+            // A missing or empty device list records a static component error in place of running
+            // a test.
+            if (runTestRequest.SelectedDevices?.Count > 0)
             {
                 HardwareDiags.RunTestAsync(runTestRequest);
             }

@@ -194,7 +194,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             Logger.Info($"ESupport hardware scan response timeout at: {DateTime.Now}");
             // The timer is stopped first so that cleanup runs once per timeout; a later response
             // starts a fresh timer.
-            StopTimer();
+            lock (_syncObject)
+            {
+                StopTimer();
+            }
             // The last argument, 60, is passed through unchanged to the agent termination call.
             TerminateAgents.UnLoadPluginsAndTerminateSubAgents(AppConstants.Agent, EServiceType.Esupport, 60);
             // Both diagnostics and enumeration state for the eSupport source are cleared, because

@@ -27,8 +27,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         /// </summary>
         private static void InitializeWMIConnection()
         {
-            // The searcher is assigned before Connect(). If Connect() throws, the field is already
-            // non-null, so the finally block in GetCurrentConfiguration still disposes it.
+            // A searcher left open by a standalone getter is released first. The searcher is
+            // assigned before Connect(). If Connect() throws, the field is already non-null, so
+            // the finally block in GetCurrentConfiguration still disposes it.
+            searcher?.Dispose();
             searcher = new ManagementObjectSearcher();
             ManagementScope scope = new ManagementScope(@"root\CIMV2");
             ConnectionOptions connection = new ConnectionOptions

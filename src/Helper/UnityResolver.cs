@@ -140,10 +140,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
 
                     // Without the central data store the build cannot continue. Null is returned
                     // and nothing is cached, so callers must handle null and the next access runs
-                    // the registrations again.
+                    // the registrations again, on an emptied collection.
                     if (_pluginResolver.GetInternalPlugin(AppConstants.Agent, typeof(ICentralDataStore)) is not ICentralDataStore centralDataStore)
                     {
                         Logger.Error("Central Data Store plugin could not be loaded.");
+                        ServiceRegistryCollections.Clear();
                         return null;
                     }
                     // The Consumer edition gets ConsumerHelper. Every other edition falls back to
@@ -196,8 +197,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         }
 
         /// <summary>
-        /// A single static collection receives every registration, so each failed build adds to the
-        /// same list.
+        /// A single static collection receives every registration; a failed build empties it.
         /// </summary>
         private static ServiceCollection ServiceRegistryCollections { get; set; } = new ServiceCollection();
     }

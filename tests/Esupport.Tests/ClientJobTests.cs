@@ -82,7 +82,7 @@ namespace Esupport.Tests
             try
             {
                 response = Assert.IsType<EsupportClientSysInfoServiceResponse>(Call("getclientsysteminfo",
-                    Args(("includeServiceTag", "TRUE"), ("includeHealthInfo", "true"), ("includeCurrentsystemConfig", "true"))));
+                    Args(("includeServiceTag", "TRUE"), ("includeHealthInfo", "True"), ("includeCurrentsystemConfig", "true"))));
             }
             finally
             {
@@ -106,10 +106,10 @@ namespace Esupport.Tests
         }
 
         [Fact]
-        public void ClientSystemInfoFlagsOffOrNotExactlyTrueLeaveTheirPartsOut()
+        public void ClientSystemInfoFlagsOffOrNotTrueLeaveTheirPartsOut()
         {
             var response = Assert.IsType<EsupportClientSysInfoServiceResponse>(Call("getclientsysteminfo",
-                Args(("includeServiceTag", "false"), ("includeHealthInfo", "True"), ("includeCurrentsystemConfig", "TRUE"))));
+                Args(("includeServiceTag", "false"), ("includeHealthInfo", "False"), ("includeCurrentsystemConfig", "yes"))));
 
             var info = Assert.IsType<ClientSystemInformation>(response.data);
             Assert.True(response.success);

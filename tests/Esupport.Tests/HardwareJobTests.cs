@@ -4,6 +4,7 @@ using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DiagsHelper;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.HardwareDiags;
+using Torritix.SupportAssist.Client.Plugin.Esupport.Handler;
 using Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Helper;
 using Torritix.SupportAssist.Client.Plugin.Esupport.Interface;
@@ -259,7 +260,7 @@ namespace Esupport.Tests
 
             EsupportDiagsServiceResponse canceled = Call("canceldiagnostics", ("JobId", jobId));
 
-            Assert.IsType<DeviceListStatusResponse>(canceled.data);
+            Assert.Null(canceled.data);
             Assert.Equal(ErrorCode(EsupportErrorCode.InvalidJobID), Call("getdeviceliststatus", ("JobId", jobId)).Exception.Code);
             Assert.True(SpinWait.SpinUntil(() => HardwareDiagsUtility.CachedEnumerationData?.systemInformation?.DeviceListMessage != null, TimeSpan.FromSeconds(10)));
         }
@@ -268,15 +269,8 @@ namespace Esupport.Tests
         public void GetDeviceListLaunchesTheInstallerAndAnswersItsProgressUntilTheFullServiceIsReady()
         {
             ListDevices();
-            string binDir = TestAgent.Data.InstallDetails.InstallBinDir;
-            string installer = Path.Combine(binDir, "SupportAssistInstaller.exe");
-            string launched = Path.Combine(binDir, "installer-launched");
-            Directory.CreateDirectory(binDir);
-            File.WriteAllText(installer, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/installer-launched\"\n");
-            File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            ApplicationConstants.IsMspServiceReady = false;
-            string jobId;
-            try
+            string jobId = null;
+            BeforeTheFullServiceIsReady(launched =>
             {
                 jobId = JobIdOf(Call("getdevicelist"));
                 Assert.True(SpinWait.SpinUntil(() => File.Exists(launched) && File.ReadAllText(launched).Trim() == "esupport", TimeSpan.FromSeconds(10)));
@@ -285,15 +279,50 @@ namespace Esupport.Tests
                 var status = Assert.IsType<DeviceListStatusResponse>(Call("getdeviceliststatus", ("JobId", jobId)).data);
 
                 Assert.Equal((nameof(DiagnosticScanStage.Downloading), 40), (status.CurrentStage, status.Progress.CurrentValue));
+            });
+            Assert.Equal(Result, Poll("getdeviceliststatus", jobId).Last().Stage);
+        }
+
+        [Fact]
+        public void AQueuedDiagnosticsRequestWithoutScriptsEndsWithTheStaticComponentErrorOnceTheFullServiceIsReady()
+        {
+            ListDevices();
+            string jobId = null;
+            BeforeTheFullServiceIsReady(_ => jobId = JobIdOf(Call("rundiagnostics", ("args", "{\"category\":\"StaticComponent\",\"devices\":[\"NoSuchPart\"]}"))));
+            try
+            {
+                EsupportDiagsServiceResponse answer = null;
+                Assert.True(SpinWait.SpinUntil(() => (answer = Call("getdiagnosticsstatus", ("JobId", jobId))).Exception != null, TimeSpan.FromSeconds(20)));
+
+                Assert.Equal(ErrorCode(EsupportErrorCode.Error_StaticComponent), answer.Exception.Code);
             }
             finally
             {
-                ApplicationConstants.IsMspServiceReady = true;
-                AppConstants.InstallerProgress = null;
-                File.Delete(installer);
-                File.Delete(launched);
+                UnityResolver.ServiceProvider.GetService<IESupportJobStatus>().RemoveJobId(ESupportJobType.RunDiags, jobId);
+                TestAgent.Agent.DataStore.RemoveCurrentAppStateAsync(EOperationType.Diagnostics, EScanSource.Esupport).Wait();
             }
-            Assert.Equal(Result, Poll("getdeviceliststatus", jobId).Last().Stage);
+        }
+
+        [Fact]
+        public void TheDiagnosticsStatusCanBeReadBeforeAnyDiagnosticsJob()
+        {
+            Assert.IsType<DiagsStatusResponse>(new ESupportJobStatus().GetDiagsStatusResponse("no-such-job").Data);
+        }
+
+        [Fact]
+        public void AResponseWakesTheRequestOfItsKeyBeforeAnEarlierOneForTheSameCommand()
+        {
+            _ = TestAgent.Agent;
+            var handler = new ServiceHandler();
+            var request = new EsupportRequestParam { CommandKey = ESupportKeys.GetDiagScanHistory, RequestParams = new Dictionary<string, string> { ["sessionId"] = "hw-test", ["Period"] = "1" } };
+            EsupportRequest earlier = handler.AddRequest(request);
+            EsupportRequest later = handler.AddRequest(request);
+
+            handler.SetResponse(new EsupportResponseParam { key = later.key, CommandKey = ESupportKeys.GetDiagScanHistory, Response = "later" });
+
+            Assert.True(later.WaitHandler.WaitOne(0));
+            Assert.Equal("later", handler.GetResponse(later.key));
+            Assert.Null(handler.GetResponse(earlier.key));
         }
 
         [Fact]
@@ -353,6 +382,32 @@ namespace Esupport.Tests
             finally
             {
                 File.Delete(Path.Combine(logs, "hardware-timeout.log"));
+            }
+        }
+
+        /// <summary>
+        /// Runs the action while the full service is not ready, with a stand-in installer that
+        /// writes its arguments to the file named to the action.
+        /// </summary>
+        private static void BeforeTheFullServiceIsReady(Action<string> action)
+        {
+            string binDir = TestAgent.Data.InstallDetails.InstallBinDir;
+            string installer = Path.Combine(binDir, "SupportAssistInstaller.exe");
+            string launched = Path.Combine(binDir, "installer-launched");
+            Directory.CreateDirectory(binDir);
+            File.WriteAllText(installer, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/installer-launched\"\n");
+            File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            ApplicationConstants.IsMspServiceReady = false;
+            try
+            {
+                action(launched);
+            }
+            finally
+            {
+                ApplicationConstants.IsMspServiceReady = true;
+                AppConstants.InstallerProgress = null;
+                File.Delete(installer);
+                File.Delete(launched);
             }
         }
 
