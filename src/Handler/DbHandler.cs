@@ -64,11 +64,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         /// </summary>
         public string GetLastDiagScanRunTime()
         {
-            long ticks = _dataStore.GetLastHwScanTimeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            long unixTimeStamp = _dataStore.GetLastHwScanTimeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             string diagsScanRunTime = string.Empty;
-            if (ticks != 0)
+            if (unixTimeStamp != 0)
             {
-                diagsScanRunTime = Extension.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(ticks)).ToString();
+                diagsScanRunTime = Extension.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(unixTimeStamp)).ToString();
             }
             return diagsScanRunTime;
         }

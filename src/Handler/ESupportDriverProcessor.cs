@@ -35,7 +35,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         private readonly IEsupportDriverEventProcessor _eSupportDriverEventProcessor;
         private readonly IMessageTracker _messageTracker;
         private bool DriverScanTimeOut;
-        bool InstallHTimeOut = false;
+        bool DriverInstallTimeOut = false;
         #endregion Private Variables...
 
         private readonly ILogger Logger = LogManager.GetLogger(typeof(ESupportDriverProcessor), null);
@@ -556,7 +556,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 HandleInstallTimeout(response);
                 if (response.FinalResponse)
                 {
-                    InstallHTimeOut = false;
+                    DriverInstallTimeOut = false;
                     Task.Run(() =>
                     {
                         _eSupportDriverEventProcessor.ClearAllData(null, EApiMessageId.DriverInstall);
@@ -588,7 +588,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
 
         private void HandleInstallTimeout(EsupportDriverServiceResponse response)
         {
-            if (InstallHTimeOut)
+            if (DriverInstallTimeOut)
             {
                 DlmResponse dlmObj = JsonSerializer.Deserialize<DlmResponse>(JsonSerializer.Serialize(response.data), JsonSerializerOptionsUtility.JsonSerializeConverterOptions());
                 dlmObj.FileProgress.ForEach(x => x.Status = EDriverInstallationStatus.Timeout);
@@ -684,7 +684,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         private void InstallHandleTimeOut()
         {
             Logger.Error("Driver Install time out occurred");
-            InstallHTimeOut = true;
+            DriverInstallTimeOut = true;
         }
         #endregion Public Methods...
     }

@@ -43,10 +43,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         private string CurrentLocale = string.Empty;
 
         // Holds the details of the pending diagnostic request
-        private EnqueuedRequest GetDiagnosticRequestModel;
+        private EnqueuedRequest DiagnosticRequestModel;
 
         // Holds the details of the pending device list request
-        private EnqueuedRequest GetDeviceListRequestModel;
+        private EnqueuedRequest DeviceListRequestModel;
 
         /// <summary>Helper method to get the diags status object on which DiagsStatusResponse property will be working Make thread safe</summary>
         private DiagsStatusResponse diagsStatusResponse
@@ -154,18 +154,18 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             // True only when the job just added is the sole job of its type (the key always exists
             // after AddJobIdToList). The status object is then reset for a fresh run, while later
             // concurrent jobs of the same type keep reading the progress already collected.
-            bool isActiveJobListEmpty = _JobIdList.ContainsKey(eSupportJobType) && _JobIdList[eSupportJobType].Count <= 1;
+            bool isOnlyJobOfType = _JobIdList.ContainsKey(eSupportJobType) && _JobIdList[eSupportJobType].Count <= 1;
             switch (eSupportJobType)
             {
                 case ESupportJobType.DeviceList:
-                    if (isActiveJobListEmpty)
+                    if (isOnlyJobOfType)
                     {
                         deviceListStatusResponse = new DeviceListStatusResponse();
                     }
 
                     break;
                 case ESupportJobType.RunDiags:
-                    if (isActiveJobListEmpty)
+                    if (isOnlyJobOfType)
                     {
                         diagsStatusResponse = new DiagsStatusResponse();
                     }
@@ -560,12 +560,12 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 // Clearing resets the status objects to empty ones: status updates and reads reach
                 // them before UpdateObject rebuilds them for the next first job of the type.
                 deviceListStatusResponse = new DeviceListStatusResponse();
-                GetDeviceListRequestModel = null;
+                DeviceListRequestModel = null;
             }
             if (eSupportJobType == ESupportJobType.RunDiags)
             {
                 diagsStatusResponse = new DiagsStatusResponse();
-                GetDiagnosticRequestModel = null;
+                DiagnosticRequestModel = null;
             }
         }
 
@@ -668,18 +668,18 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         /// <summary>
         /// Add request for re-scan 
         /// </summary>
-        /// <param name="eSupportJobType"></param>
-        public void AddRequest(EnqueuedRequest eSupportJobType)
+        /// <param name="enqueuedRequest"></param>
+        public void AddRequest(EnqueuedRequest enqueuedRequest)
         {
             // Only one pending request is kept per job type; a newer request overwrites the older
             // one.
-            if (eSupportJobType.JobType == ESupportJobType.DeviceList)
+            if (enqueuedRequest.JobType == ESupportJobType.DeviceList)
             {
-                GetDeviceListRequestModel = eSupportJobType;
+                DeviceListRequestModel = enqueuedRequest;
             }
-            else if (eSupportJobType.JobType == ESupportJobType.RunDiags)
+            else if (enqueuedRequest.JobType == ESupportJobType.RunDiags)
             {
-                GetDiagnosticRequestModel = eSupportJobType;
+                DiagnosticRequestModel = enqueuedRequest;
             }
         }
 
@@ -691,11 +691,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             if (eSupportJobType == ESupportJobType.DeviceList)
             {
-                GetDeviceListRequestModel = null;
+                DeviceListRequestModel = null;
             }
             else if (eSupportJobType == ESupportJobType.RunDiags)
             {
-                GetDiagnosticRequestModel = null;
+                DiagnosticRequestModel = null;
             }
         }
 
@@ -707,11 +707,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             if (eSupportJobType == ESupportJobType.DeviceList)
             {
-                return GetDeviceListRequestModel;
+                return DeviceListRequestModel;
             }
             else if (eSupportJobType == ESupportJobType.RunDiags)
             {
-                return GetDiagnosticRequestModel;
+                return DiagnosticRequestModel;
             }
             // Job types other than DeviceList and RunDiags never have a stored request.
             return null;

@@ -30,12 +30,12 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         /// </summary>
         /// <param name="messageRouter"></param>
         /// <param name="pluginResolver"></param>
-        /// <param name="_dbhandler"></param>
-        public EsupportDriverEventProcessor(IMessageRouterManager messageRouter, IPluginResolver pluginResolver, Interface.IDbHandler _dbhandler)
+        /// <param name="dbHandler"></param>
+        public EsupportDriverEventProcessor(IMessageRouterManager messageRouter, IPluginResolver pluginResolver, Interface.IDbHandler dbHandler)
         {
             PluginResolver = pluginResolver;
             this.MessageRouter = messageRouter;
-            this.DbHandler = _dbhandler;
+            this.DbHandler = dbHandler;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
 
         public bool StartHttpListner()
         {
-            bool isPrivacySetToTrue = false;
+            bool isListenerStarted = false;
             try
             {
                 // Returns early so a second call never starts a second listener thread.
@@ -53,7 +53,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 // the listener.
                 if (string.IsNullOrEmpty(gatherDataProprtyValue) || ExtensionUtility.GetBoolValueFromString(gatherDataProprtyValue))
                 {
-                    isPrivacySetToTrue = InitializeHttpListner();
+                    isListenerStarted = InitializeHttpListner();
                 }
                 else
                 {
@@ -63,7 +63,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                     string value = _registryUtility.GetPropertyValue(ERegistryKey.PrivacyConsentSetting.ToString());
                     if (!string.IsNullOrEmpty(value) && value.Equals("true", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        isPrivacySetToTrue = InitializeHttpListner();
+                        isListenerStarted = InitializeHttpListner();
                         // The save is not awaited, so a failure there is not caught by the
                         // surrounding try block.
                         _ = (pluginResolver.GetInternalPlugin(AppConstants.Agent, typeof(ICentralDataStore)) as ICentralDataStore).SaveAppSettingValueAsync(EAppSetting.GatherConsentSetting, value.ToUpper());
@@ -81,7 +81,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             }
             // Stays false when the listener was not started or an exception was logged, so callers
             // get false instead of an exception.
-            return isPrivacySetToTrue;
+            return isListenerStarted;
         }
 
         public bool GetHttpListerRunningStatus() => _httpListener.IsListening;

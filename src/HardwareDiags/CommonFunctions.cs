@@ -143,17 +143,17 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
         {
             Logger.Info($"Getting Diags Service Response");
             // Item1 is the client version and Item2 the client type, as used below.
-            Tuple<string, string> versionAndype = UnityResolver.ServiceProvider.GetService<IProjectHelper>().PopulateClientVersionAndType();
+            Tuple<string, string> clientVersionAndType = UnityResolver.ServiceProvider.GetService<IProjectHelper>().PopulateClientVersionAndType();
             // Reports the service as alive with its version, type, epoch local time and device
             // service tag.
             return new ESupportDiagScanResponse()
             {
                 isAlive = true,
-                clientVersion = versionAndype.Item1,
+                clientVersion = clientVersionAndType.Item1,
                 success = true,
                 localTime = LocalTime.GetEpochTime(),
                 serviceTag = DetectUtility.GetServiceTag(),
-                Type = versionAndype.Item2
+                Type = clientVersionAndType.Item2
 
             };
         }

@@ -11,7 +11,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(ESupportHardwareDiagsProcessor));
         private IESupportHwDiagsHelper _hardwareDiagsHelper;
-        private IHardwareAgentTermineHandler _hardwareAgentTermanteHandler;
+        private IHardwareAgentTermineHandler _hardwareAgentTermineHandler;
         /// <summary>
         /// This method checks which operation is to be performed depending on the request object and runs it in the background
         /// </summary>
@@ -22,9 +22,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             {
                 _hardwareDiagsHelper = (IESupportHwDiagsHelper)UnityResolver.ServiceProvider.GetService(typeof(IESupportHwDiagsHelper));
             }
-            if (_hardwareAgentTermanteHandler is null)
+            if (_hardwareAgentTermineHandler is null)
             {
-                _hardwareAgentTermanteHandler = (IHardwareAgentTermineHandler)UnityResolver.ServiceProvider.GetService(typeof(IHardwareAgentTermineHandler));
+                _hardwareAgentTermineHandler = (IHardwareAgentTermineHandler)UnityResolver.ServiceProvider.GetService(typeof(IHardwareAgentTermineHandler));
             }
             // Each command is started with Task.Run and not awaited, so this method returns at
             // once. Exceptions thrown inside a task are not caught here and are not observed by

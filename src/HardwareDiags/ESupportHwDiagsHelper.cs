@@ -347,7 +347,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
 
                     // A request queued while the full service was installing is replayed now that
                     // it is ready, then cleared so it runs once.
-                    IsPreRequestExecuted(ESupportJobType.DeviceList);
+                    ExecuteQueuedRequest(ESupportJobType.DeviceList);
                     var deviceListDetails = GetDataFromDeviceList(jobId);
                     // At 100 percent with no categories yet, the result may still be binding. It
                     // waits one second and reads once more.
@@ -523,7 +523,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                         return;
                     }
 
-                    IsPreRequestExecuted(ESupportJobType.RunDiags);
+                    ExecuteQueuedRequest(ESupportJobType.RunDiags);
                     var statusServiceResponse = JobStatus.GetDiagsStatusResponse(jobId);
                     var currentStatus = (DiagsStatusResponse)statusServiceResponse.Data;
                     var diagsStatusResponse = new DiagsStatusResponse
@@ -668,13 +668,13 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                 if (!JobStatus.IsJobIdValid(currentJob, jobId))
                 {
                     Logger.Info("Invalid Job ID : " + jobId);
-                    DiagsStatusResponse deviceListStatusResponse = new DiagsStatusResponse
+                    DiagsStatusResponse diagsStatusResponse = new DiagsStatusResponse
                     {
                         Locale = JobStatus.GetCurrentLocale(),
                         JobId = jobId
                     };
                     var exception = CommonFunctions.GetEsupportException(EsupportErrorCode.InvalidJobID, "Job Id passed in arguments is not valid in Cancel Scan", false);
-                    var serviceResponseObj = GetEsupportFinalResponse(deviceListStatusResponse, exception, ESupportJobType.RunDiags);
+                    var serviceResponseObj = GetEsupportFinalResponse(diagsStatusResponse, exception, ESupportJobType.RunDiags);
                     CommonFunctions.SetResponse(request, serviceResponseObj);
                     return;
                 }
@@ -873,8 +873,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
         private bool WaitAndWatchScanComletion(string jobId)
         {
             var diagsServiceResponse = JobStatus.GetDiagsStatusResponse(jobId);
-            var deviceListStatusResponse = (DiagsStatusResponse)diagsServiceResponse.Data;
-            if (deviceListStatusResponse.CurrentStage == ESupportScanStage.Result.ToString())
+            var diagsStatusResponse = (DiagsStatusResponse)diagsServiceResponse.Data;
+            if (diagsStatusResponse.CurrentStage == ESupportScanStage.Result.ToString())
             {
                 Logger.Info("Scan cancel status:true");
                 return true;
@@ -888,8 +888,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             {
                 waitHandler.WaitOne(TimeSpan.FromSeconds(2));
                 diagsServiceResponse = JobStatus.GetDiagsStatusResponse(jobId);
-                deviceListStatusResponse = (DiagsStatusResponse)diagsServiceResponse.Data;
-                if (deviceListStatusResponse.CurrentStage == ESupportScanStage.Result.ToString())
+                diagsStatusResponse = (DiagsStatusResponse)diagsServiceResponse.Data;
+                if (diagsStatusResponse.CurrentStage == ESupportScanStage.Result.ToString())
                 {
                     status = true;
                     break;
@@ -1110,8 +1110,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
         /// <param name="e">represents value to set</param>
         private void OnMspInstallationProgressChanged(object sender, EventManagerArgs e)
         {
-            var progress = Constants.ClientPluginEvents.MspInstallationProgress.ToString();
-            if (e.EventName == progress)
+            var mspEvent = Constants.ClientPluginEvents.MspInstallationProgress.ToString();
+            if (e.EventName == mspEvent)
             {
                 var progressModel = e.Tag as string;
                 Logger.Info("Msp progress received as: " + progressModel);
@@ -1156,13 +1156,13 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
             RegisterToProgressChangeEvent();
             JobStatus.UpdateDiagsScanStatus("1", "0", null, null, 0);
             var sessionId = requestArguments[RequestArguments.sessionId.ToString()];
-            // An unknown session or a non-numeric value leaves pluginId at 0.
-            int.TryParse(ServiceUtility.SessionInfo.FirstOrDefault(x => x.Key == sessionId).Value, out int pluginId);
-            AppConstants.ParentProcessId = pluginId;
+            // An unknown session or a non-numeric value leaves processId at 0.
+            int.TryParse(ServiceUtility.SessionInfo.FirstOrDefault(x => x.Key == sessionId).Value, out int processId);
+            AppConstants.ParentProcessId = processId;
             RunTestRequest runTestRequest = new()
             {
                 Language = newLocalce,
-                ProcessId = pluginId,
+                ProcessId = processId,
                 ParentHandle = 0,
                 SelectedDevices = new List<SelectedDeviceInfo>()
             };
@@ -1603,7 +1603,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
         /// this method will check if the the request is already present in the queue and process it using the original argument
         /// </summary>
         /// <param name="eSupportJobType">job type</param>
-        private void IsPreRequestExecuted(ESupportJobType eSupportJobType)
+        private void ExecuteQueuedRequest(ESupportJobType eSupportJobType)
         {
             var requestedModel = JobStatus.GetRequestedModel(eSupportJobType);
             if (requestedModel is null)

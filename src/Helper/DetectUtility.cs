@@ -23,15 +23,15 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         /// </summary>
         public static void RaiseOnESupportResponseSendEvent(object responseObject)
         {
-            Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse responseObject2 = responseObject as Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse;
-            if (responseObject2 == null)
+            Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse diagsResponse = responseObject as Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse;
+            if (diagsResponse == null)
             {
                 return;
             }
 
             // Handlers receive a null sender because the event is static.
             if (OnESupportResponseSend != null)
-                OnESupportResponseSend(null, responseObject2);
+                OnESupportResponseSend(null, diagsResponse);
         }
         /// <summary>
         /// isAlive is always true here, even when isSuccess is false, so a failed reply still tells

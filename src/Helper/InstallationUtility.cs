@@ -78,7 +78,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
         /// </summary>
         private static bool TriggerInstaller()
         {
-            bool returnReund = false;
+            bool isLaunched = false;
             try
             {
                 // Blocks on the async read; ConfigureAwait(false) keeps the continuation off the
@@ -100,7 +100,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                     // Returns once the process has started; it does not wait for the installer to
                     // finish.
                     LaunchProcessArguments.WaitForExit = false;
-                    returnReund = ServiceWindowLauncher.LaunchProcessAndReadStdOutput(LaunchProcessArguments, "");
+                    isLaunched = ServiceWindowLauncher.LaunchProcessAndReadStdOutput(LaunchProcessArguments, "");
                 }
                 else
                 {
@@ -112,7 +112,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                 Logger.Error("Error Occurred while Triggering the installer:" + ex.Message);
             }
 
-            return returnReund;
+            return isLaunched;
 
         }
     }

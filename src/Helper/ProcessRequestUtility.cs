@@ -103,8 +103,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
             {
                 // IsMcAfee is true when at least one installed antivirus record is marked as
                 // McAfee.
-                var mcAfeeCount = avDetailsModel.FindAll(s => s.IsMcAfeeAV == true);
-                if (mcAfeeCount.Count >= 1)
+                var mcAfeeRecords = avDetailsModel.FindAll(s => s.IsMcAfeeAV == true);
+                if (mcAfeeRecords.Count >= 1)
                 {
                     IsMcAfee = true;
                 }
@@ -323,7 +323,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
 
         private static void GetScanError(EsupportDriverServiceResponse DriverStatusResponse, EDriverUpdateErrorCode code)
         {
-            ResponseMethods.OperationInProgressException plugin_busy = new ResponseMethods.OperationInProgressException();
+            ResponseMethods.OperationInProgressException operationInProgress = new ResponseMethods.OperationInProgressException();
             if (code == EDriverUpdateErrorCode.IMPORTANT_OPERATION_IN_PROGRESS)
             {
                 DriverStatusResponse.Exception.Code = ResponseMethods.AnotherDriverInstallRunning;
@@ -332,8 +332,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
             {
                 DriverStatusResponse.Exception.Code = ResponseMethods.AnotherDriverScanRunning;
             }
-            DriverStatusResponse.Exception.Message = plugin_busy.Message;
-            DriverStatusResponse.Exception.Type = plugin_busy.GetType().ToString();
+            DriverStatusResponse.Exception.Message = operationInProgress.Message;
+            DriverStatusResponse.Exception.Type = operationInProgress.GetType().ToString();
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                 productDeviceLocal.UpdatesFound = true;
                 foreach (string Id in drivers)
                 {
-                    Models.ProductDevice productDevices1 = new Models.ProductDevice
+                    Models.ProductDevice productDevice = new Models.ProductDevice
                     {
                         DriverId = Id,
                         DriverFiles = new List<DriverFile>
@@ -439,7 +439,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                                  }
                              }
                     };
-                    productDevices.Add(productDevices1);
+                    productDevices.Add(productDevice);
                 }
             }
             productDeviceLocal.InstalledUpdates = productDevices;

@@ -116,8 +116,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Interface
         /// <summary>
         /// Add diagnostic start request to the queue
         /// </summary>
-        /// <param name="eSupportJobType"></param>
-        void AddRequest(EnqueuedRequest eSupportJobType);
+        /// <param name="enqueuedRequest"></param>
+        void AddRequest(EnqueuedRequest enqueuedRequest);
 
         /// <summary>
         /// Clear requests based on JobId type
