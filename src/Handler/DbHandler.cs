@@ -68,7 +68,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             string diagsScanRunTime = string.Empty;
             if (unixTimeStamp != 0)
             {
-                diagsScanRunTime = Extension.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(unixTimeStamp)).ToString();
+                diagsScanRunTime = Extension.ConvertToSystemDateTimeFromUnixTimeStamp(unixTimeStamp).ToString();
             }
             return diagsScanRunTime;
         }

@@ -263,7 +263,6 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                 response.FinalResponse = true;
                 if (IsUserAdmin(ref response) && CanProcessRequest(EDriverOperationCategory.Scan, ref response))
                 {
-                    var jobId = string.Empty;
                     Dictionary<string, string> requestArguments = CommonFunctions.GetESupportRequestParams(requestObj);
                     string sessionId = requestArguments.ContainsKey(BaseRequestArgs.sessionId.ToString()) ? requestArguments[BaseRequestArgs.sessionId.ToString()] : string.Empty;
                     string domain = requestArguments.ContainsKey(RequestArguments.domain.ToString()) ? requestArguments[RequestArguments.domain.ToString()].ToString() : string.Empty;
@@ -289,12 +288,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                     }
                     HandlerUtilities.AddJobDetails(requestDetails.RequestId, EApiMessageId.DriverScan);
 
-                    jobId = this._eSupportJobStatus.AddJobId(ESupportJobType.DriverScan);
-                    response.JobId = jobId;
+                    response.JobId = this._eSupportJobStatus.AddJobId(ESupportJobType.DriverScan);
 
                     response.SessionId = sessionId;
                     response.ICsource = ICSource.DRIVER_SCAN.ToString();
-                    response.SessionId = sessionId;
                 }
             }
             catch (Exception ex)
@@ -644,11 +641,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
         {
             Logger.Info("checking if can do installation..");
             lastScanDriverDetails = centralDataStore.GetLastScanDriverDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            List<DriverInstallData> driverList = System.Text.Json.JsonSerializer.Deserialize<List<DriverInstallData>>(driverFiles);
+            List<DriverInstallData> driverList = JsonSerializer.Deserialize<List<DriverInstallData>>(driverFiles);
             lastScanDriverDetails = lastScanDriverDetails.Where(x => driverList.Any(y => y.driverId == x.DriverId.ToString())).ToList();
             lastScanDriverDetails.ForEach(x =>
             {
-                x.FileUniqueId = driverList.Where(y => y.driverId == x.DriverId).Select(m => m.fileUniqueId).FirstOrDefault()?.ToString();
+                x.FileUniqueId = driverList.Where(y => y.driverId == x.DriverId).Select(m => m.fileUniqueId).FirstOrDefault();
             });
             if (lastScanDriverDetails.Count > 0)
                 return EDriverUpdateErrorCode.DriverUpdateNoError;

@@ -532,7 +532,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             Logger.Info($"Error occurred with {code} and message as {Message}.");
             ServiceException exception = new ServiceException
             {
-                Code = $"{Convert.ToString((int)code)}",
+                Code = Convert.ToString((int)code),
                 Message = Message,
                 Recovery = recovery,
                 Type = GetTypeOfException(code)

@@ -96,13 +96,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                 // service handler at a time.
                 lock (_syncObject)
                 {
-                    string key = requestObj.key;
-                    ESupportKeys commandKey = requestObj.CommandKey;
                     EsupportResponseParam responseParam = new EsupportResponseParam
                     {
-                        key = key,
+                        key = requestObj.key,
                         Response = response,
-                        CommandKey = commandKey
+                        CommandKey = requestObj.CommandKey
                     };
                     ServiceHandlerObj.SetResponse(responseParam);
                 }

@@ -16,14 +16,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
     [SupportedOSPlatform("windows")]
     public static class DetectUtility
     {
-        public static event EventHandler<Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse> OnESupportResponseSend;
+        public static event EventHandler<EsupportDiagsServiceResponse> OnESupportResponseSend;
         /// <summary>
         /// Only EsupportDiagsServiceResponse instances are forwarded; any other object, or null, is
         /// dropped silently and no handler runs.
         /// </summary>
         public static void RaiseOnESupportResponseSendEvent(object responseObject)
         {
-            Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse diagsResponse = responseObject as Torritix.SupportAssist.Client.Plugin.Esupport.Models.EsupportDiagsServiceResponse;
+            EsupportDiagsServiceResponse diagsResponse = responseObject as EsupportDiagsServiceResponse;
             if (diagsResponse == null)
             {
                 return;

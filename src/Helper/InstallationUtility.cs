@@ -59,9 +59,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
                 if (installerProc is null || installerProc.Length == 0)
                 {
                     Logger.Debug("Triggered installer process could not found");
-                    bool isTriggered = TriggerInstaller();
+                    isLaunched = TriggerInstaller();
                     Logger.Debug("Triggered finished");
-                    isLaunched = isTriggered;
                 }
             }
             catch (Exception e)

@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-
 namespace Torritix.SupportAssist.Client.Plugin.Esupport.Models
 {
     using System;
