@@ -402,7 +402,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
                     StatusServiceResponse diagnosticsResponse = (StatusServiceResponse)((EsupportDiagsServiceResponse)resp).data;
                     if (diagnosticsResponse.Progress != null)
                     {
-                        return diagnosticsResponse.Progress.CurrentValue == 100;
+                        return diagnosticsResponse.Progress.CurrentValue == AppConstants.HundredPercentCompletion;
                     }
                     break;
                 case "getdeviceliststatus":

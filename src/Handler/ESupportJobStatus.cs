@@ -344,7 +344,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Handler
             {
                 Logger.Info("Updating Diagnostic-Result progress");
 
-                finalProgress = 100;
+                finalProgress = AppConstants.HundredPercentCompletion;
                 diagsStatusResponse.CurrentStage = DiagnosticScanStage.Result.ToString();
                 diagsStatusResponse.CurrentTask = string.Empty;
 

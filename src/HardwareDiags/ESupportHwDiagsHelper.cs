@@ -544,13 +544,13 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                     // Result, or Diagnostic at 100, counts as finished.
                     bool isRunningStage = diagsStatusResponse.CurrentStage == Helper.DiagnosticScanStage.Enumeration.ToString()
                         || diagsStatusResponse.CurrentStage == Helper.DiagnosticScanStage.Diagnostic.ToString();
-                    if (isRunningStage && diagsStatusResponse.Progress.CurrentValue < 100)
+                    if (isRunningStage && diagsStatusResponse.Progress.CurrentValue < AppConstants.HundredPercentCompletion)
                     {
                         Logger.Info("Forming diagnostics response on diagnostics stage");
                         finalResponse = GetEsupportFinalResponse(diagsStatusResponse, statusServiceResponse.Exception, ESupportJobType.RunDiags);
                     }
                     else if (diagsStatusResponse.CurrentStage == Helper.DiagnosticScanStage.Result.ToString()
-                        || (diagsStatusResponse.Progress.CurrentValue == 100 && diagsStatusResponse.CurrentStage == Helper.DiagnosticScanStage.Diagnostic.ToString()))
+                        || (diagsStatusResponse.Progress.CurrentValue == AppConstants.HundredPercentCompletion && diagsStatusResponse.CurrentStage == Helper.DiagnosticScanStage.Diagnostic.ToString()))
                     {
                         Logger.Info("Forming diagnostics response on result stage");
                         DiagsScanFinalResponse diagsFinalResponse = GetDiagsScanFinalResponse(diagsStatusResponse, statusServiceResponse.Exception != null);
@@ -918,14 +918,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                         // tests file, a missing file throws, and the catch then returns a partly
                         // filled response.
                         string devices = File.ReadAllText(DiagnosticUtility.GetHwDiagResultsFilePath(installDetails.ProgramDataDir, EHwDiagFileType.DeviceInfo));
-                        diagsFinalResponse.Devices = $"<sysInfoXml><![CDATA[{devices}]]></sysInfoXml>";
+                        diagsFinalResponse.Devices = string.Format(AppConstants.SysInfoXMLString, devices);
                         string testFilePath = DiagnosticUtility.GetHwDiagResultsFilePath(installDetails.ProgramDataDir, EHwDiagFileType.DiagInfo);
                         bool isFileExist = File.Exists(testFilePath);
                         Logger.Info($"Is DiagInfo file exist:{isFileExist}");
                         if (isFileExist)
                         {
                             string tests = File.ReadAllText(testFilePath);
-                            diagsFinalResponse.Tests = $"<diagXml><![CDATA[{tests}]]></diagXml>";
+                            diagsFinalResponse.Tests = string.Format(AppConstants.DiagsScanInfoXMLString, tests);
                             // The tests are signed only when the test file exists, so SignedTests
                             // never appears without Tests.
                             SignDiagnoticTestWithTpm(diagsFinalResponse);

@@ -53,7 +53,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.Helper
             {
                 Logger.Info("Full package is not installed completely.");
 
-                Process[] installerProc = Process.GetProcessesByName("SupportAssistInstaller");
+                Process[] installerProc = Process.GetProcessesByName(AppConstants.SupportAssistInstaller);
                 // GetProcessesByName returns an empty array when nothing matches; the null check
                 // only adds a guard.
                 if (installerProc is null || installerProc.Length == 0)

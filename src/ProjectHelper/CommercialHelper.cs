@@ -24,11 +24,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.ProjectHelper
             // takes the else branch.
             if (UnityResolver.ProcessorArchitecture == "12")
             {
-                ClientVersionType = new Tuple<string, string>("21.0.20.0", ESupportClientType.SAComm.ToString());
+                ClientVersionType = new Tuple<string, string>(AppConstants.EsupportCommercialArmClientVersion, ESupportClientType.SAComm.ToString());
             }
             else
             {
-                ClientVersionType = new Tuple<string, string>("20.0.20.0", ESupportClientType.SAComm.ToString());
+                ClientVersionType = new Tuple<string, string>(AppConstants.EsupportCommercialClientVersion, ESupportClientType.SAComm.ToString());
             }
             return;
         }

@@ -22,22 +22,22 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.ProjectHelper
             {
                 if (UnityResolver.ProcessorArchitecture == "12")
                 {
-                    ClientVersionType = new Tuple<string, string>("11.1.0.0", ESupportClientType.SAConsumer.ToString());
+                    ClientVersionType = new Tuple<string, string>(AppConstants.EsupportUCARMClientVersion, ESupportClientType.SAConsumer.ToString());
                 }
                 else
                 {
-                    ClientVersionType = new Tuple<string, string>("10.1.0.0", ESupportClientType.SAConsumer.ToString());
+                    ClientVersionType = new Tuple<string, string>(AppConstants.EsupportUCClientVersion, ESupportClientType.SAConsumer.ToString());
                 }
             }
             else
             {
                 if (UnityResolver.ProcessorArchitecture == "12")
                 {
-                    ClientVersionType = new Tuple<string, string>("11.0.1.0", ESupportClientType.SAConsumer.ToString());
+                    ClientVersionType = new Tuple<string, string>(AppConstants.EsupportConsumerArmClientVersion, ESupportClientType.SAConsumer.ToString());
                 }
                 else
                 {
-                    ClientVersionType = new Tuple<string, string>("10.0.58.0", ESupportClientType.SAConsumer.ToString());
+                    ClientVersionType = new Tuple<string, string>(AppConstants.EsupportConsumerClientVersion, ESupportClientType.SAConsumer.ToString());
                 }
             }
             return;
