@@ -796,15 +796,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Esupport.HardwareDiags
                             }
                         }
                         JobStatus.RemoveJobId(ESupportJobType.DeviceList, jobId);
+                        // The final response is built first, so the data chosen below by
+                        // responseRequired is what it sends.
+                        cancelResponse = GetEsupportFinalResponse(deviceResponse, deviceStatusResponse.Exception, ESupportJobType.DeviceList);
                         cancelResponse.data = null;
                         if (responseRequired)
                         {
                             cancelResponse.data = deviceResponse;
                         }
-                        // The final response keeps the data chosen above by responseRequired.
-                        object cancelData = cancelResponse.data;
-                        cancelResponse = GetEsupportFinalResponse(deviceResponse, deviceStatusResponse.Exception, ESupportJobType.DeviceList);
-                        cancelResponse.data = cancelData;
                         CommonFunctions.SetResponse(request, cancelResponse);
                         break;
                     case ESupportJobType.RunDiags:
